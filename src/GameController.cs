@@ -730,6 +730,9 @@ public class GameController : MonoBehaviour
 
 	public void OnFingerHeight(float height)
 	{
+		var pos = fingerTransform.localPosition;
+		pos.y = initialFingerHeight + height;
+		fingerTransform.localPosition = pos;
 	}
 
 	public void OnBackgroundEnabled(bool value)
@@ -1336,7 +1339,7 @@ public class GameController : MonoBehaviour
 
 		if (challengesController.GetChallengeActive())
 		{
-			completionPercentage = (int)((float)trueScore / (float)scoreToBeat);
+			completionPercentage = (int)(100f * trueScore / scoreToBeat);
 		}
 		
 		
@@ -1429,6 +1432,7 @@ public class GameController : MonoBehaviour
 		// threshold unlocks.
 		lastChallengeCount = appController.challengesComplete;
 		lastHighScore = appController.bestScore;
+		initialFingerHeight = fingerTransform.localPosition.y;
 
 		// Pool prefabs.
 		prefabs = new Dictionary<string, GameObject>();

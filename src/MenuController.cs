@@ -123,6 +123,8 @@ public class MenuController : MonoBehaviour
     private Button unlockUseButton;
 
     private int recordPopupsActiveCount = 0;
+    [SerializeField]
+    private Text recordText;
 
     [SerializeField]
     private Image reviveImage;
@@ -773,6 +775,10 @@ public class MenuController : MonoBehaviour
 
     public void ShowRecordText(string text)
     {
+        recordText.text = text;
+        recordText.gameObject.SetActive(true);
+        recordText.GetComponent<Animation>().Play("text-grow");
+        recordPopupsActiveCount++;
     }
 
     public void StopRevive()
@@ -832,10 +838,10 @@ public class MenuController : MonoBehaviour
         }
 
         BackToStart(false);
-        challengesController.OnBackFromFinished();
+        challengesController.OnBackFromFinished(true);
         // The menu must be restored before the restart, so that the level resets behind the frost
         // before it fades out.
-        gameController._Restart(false, "0123456", true, appController.interstitialDuringChallenge);
+        gameController._Restart(false, "0123456", true, appController.interstitialDuringChallenge, true);
         frostAnim.Play("frost-out");
 
         startButtonClickable = true;

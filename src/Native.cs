@@ -139,6 +139,7 @@ public static class Native
 
     public static void ShowRate()
     {
+        UnityEngine.iOS.Device.RequestStoreReview();
     }
 
     public static void OpenSyraroInstagram()
