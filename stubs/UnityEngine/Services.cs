@@ -239,7 +239,7 @@ namespace UnityEngine
 
 		private T Answer<T>(string what, string name, object[] args)
 		{
-			StandIn.Print("Android: " + className + "." + what + " " + name + (args.Length > 0 ? "(" + string.Join(", ", args) + ")" : ""));
+			StandIn.Print("Android: " + className + " " + what + " " + name + (args.Length > 0 ? "(" + string.Join(", ", args) + ")" : ""));
 			if (typeof(T) == typeof(AndroidJavaObject)) return (T) (object) new AndroidJavaObject(className + "." + name);
 			if (typeof(T) == typeof(bool)) return (T) (object) true;
 			return default(T);

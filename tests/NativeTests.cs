@@ -1,0 +1,72 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Runtime.InteropServices;
+using UnityEngine;
+using Xunit;
+
+// Job 17: Native's storage, files and haptics, through the iOS plugin and engine stand-ins.
+public class NativeTests
+{
+	[DllImport("__Internal", CallingConvention = CallingConvention.Cdecl)]
+	static extern void _StandInSetDataFolder(string folder);
+
+	// A fresh program whose PlayerPrefs, keychain and files live in a new temp folder.
+	static string Fresh()
+	{
+		string dir = Path.Combine(Path.GetTempPath(), "native-" + Guid.NewGuid().ToString("N"));
+		Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", dir + "/persistent");
+		Environment.SetEnvironmentVariable("UNITY_STREAMING_ASSETS_PATH", dir + "/streaming");
+		_StandInSetDataFolder(dir + "/persistent");
+		StandIn.Reset();
+		return dir;
+	}
+
+	[Fact]
+	public void Job17_StorageFilesAndHapticsOutliveARestart()
+	{
+		string dir = Fresh();
+		Native.SetKeychainString("player", "ana");
+		Native.SetKeychainInt("coins", 42);
+		Native.SetKeychainBool("sound", true);
+		Assert.True(Native.GetFirstLaunch());
+		Assert.False(Native.GetFirstLaunch());
+
+		Directory.CreateDirectory(dir + "/streaming");
+		File.WriteAllText(dir + "/streaming/levels.json", "[1,2]");
+		Assert.Equal("[1,2]", Native.ReadFileText("levels.json"));
+		Assert.Null(Native.ReadFileText("missing.json"));
+		Native.WriteFileText("save.txt", "hello");
+		Native.WriteFileBytes("pic.png", new byte[] { 1, 2, 3 });
+		Assert.Equal("hello", File.ReadAllText(dir + "/persistent/save.txt"));
+		Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(dir + "/persistent/pic.png"));
+
+		// The Java lookups are made once at most; each call asks for the haptic.
+		Native.HapticFeedback(0);
+		Native.HapticFeedback(1);
+		Assert.Equal(2, StandIn.Printed.Count(l => l.Contains("Call performHapticFeedback")));
+		Assert.True(StandIn.Printed.Count(l => l.Contains("GetStatic VIRTUAL_KEY")) <= 1);
+
+		StandIn.Reset();
+		Assert.Equal("ana", Native.GetKeychainString("player"));
+		Assert.Equal(42, Native.GetKeychainInt("coins", 0));
+		Assert.True(Native.GetKeychainBool("sound", false));
+		Assert.False(Native.GetFirstLaunch());
+	}
+
+	[Fact]
+	public void StoredValuesReadBackByTheirRules()
+	{
+		Fresh();
+		// No value: null string, the defaults for ints and bools.
+		Assert.Null(Native.GetKeychainString("none"));
+		Assert.Equal(7, Native.GetKeychainInt("none", 7));
+		Assert.True(Native.GetKeychainBool("none", true));
+		// The keychain buffer is sized in UTF-8 bytes, not characters.
+		Native.SetKeychainString("name", "Zoë ✓ 球");
+		Assert.Equal("Zoë ✓ 球", Native.GetKeychainString("name"));
+		// A stored int other than 1 reads as false whatever the default.
+		Native.SetKeychainInt("flag", 2);
+		Assert.False(Native.GetKeychainBool("flag", true));
+	}
+}
