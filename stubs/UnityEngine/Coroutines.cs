@@ -26,7 +26,7 @@ namespace UnityEngine
 		internal bool stopped, finished;
 	}
 
-	// Runs the coroutines of StandIn.Frame, in the order they were started.
+	// Runs the coroutines of StandIn.Frame, in the order they first yielded.
 	static class Scheduler
 	{
 		internal static readonly List<Coroutine> running = new List<Coroutine>();
@@ -34,8 +34,10 @@ namespace UnityEngine
 		internal static Coroutine Start(MonoBehaviour owner, IEnumerator routine)
 		{
 			var c = new Coroutine { owner = owner, routine = routine };
-			running.Add(c);
+			// Queued once it has run to its first yield, so one started inside another's step runs
+			// before its starter in later frames.
 			Step(c);
+			running.Add(c);
 			return c;
 		}
 
