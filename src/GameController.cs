@@ -500,7 +500,8 @@ public class GameController : MonoBehaviour
 		if (indicesToUnlock.Count > 0)
 		{
 			StartCoroutine(ShowUnlockBall(indicesToUnlock[0], false, cameFromLevel));
-			indicesToUnlock.RemoveAt(0);
+			// The shown ball is unlocked now; a copy of it queued again while it waited goes too.
+			indicesToUnlock.RemoveAll(i => appController.ballCompletions[i]);
 		}
 
 		// The baselines move to the current values, so the same crossing is not detected again.

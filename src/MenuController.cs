@@ -242,8 +242,8 @@ public class MenuController : MonoBehaviour
     }
 
     /// <summary>
-    /// The flag blocks double taps. Only OnReviveExpiration and _FinishChallengeBackToMenu set it
-    /// to true again.
+    /// The flag blocks double taps. A tap that only closes a panel leaves it true; otherwise only
+    /// OnReviveExpiration and _FinishChallengeBackToMenu set it to true again.
     /// </summary>
     public void OnStartButton()
     {
@@ -278,10 +278,12 @@ public class MenuController : MonoBehaviour
             else if (challengesController.GetChallengePanelOut())
             {
                 challengesController.OnChallengeButton();
+                startButtonClickable = true;
             }
             else if (shopController.GetShopPanelOut())
             {
                 shopController.OnShopButton();
+                startButtonClickable = true;
             }
         }
     }
