@@ -141,7 +141,7 @@ public static class Host
 
 	// The pole's angle; the ball's height; the next platforms from the ball: angle offset (positive is
 	// anticlockwise), z distance, spot, shooter and moving marks; and the swipe that centres the next one.
-	static string View()
+	public static string View()
 	{
 		if (!Pole.gameObject.activeInHierarchy || !Player.gameObject.activeInHierarchy) return "view: (the game is hidden)";
 		var ball = Player.transform.position;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Text.RegularExpressions;
 using UnityEngine;
 using UnityEngine.UI;
@@ -13,10 +12,6 @@ using Xunit;
 // host's scene: taps, drags and waits, steering by the screen's hint.
 public class PlayTests
 {
-	// The screen's 3D-view line alone (the whole screen costs more to print than a frame).
-	static readonly Func<string> View = (Func<string>) Delegate.CreateDelegate(typeof(Func<string>),
-		typeof(Host).GetMethod("View", BindingFlags.NonPublic | BindingFlags.Static));
-
 	// A first launch, waited until the start button is up.
 	static string Menu()
 	{
@@ -45,7 +40,8 @@ public class PlayTests
 		int score = Score();
 		for (int f = 0; f < seconds * 60 && (stop == null || !stop()); f += 6)
 		{
-			string view = View();
+			// The screen's 3D-view line alone (the whole screen costs more to print than a frame).
+			string view = Host.View();
 			var m = Regex.Match(view, @"steer: drag (-?[\d.]+)");
 			float x = m.Success ? float.Parse(m.Groups[1].Value, CultureInfo.InvariantCulture) : 0f;
 			// The next platform: its angle and its spot's, when it has one.
