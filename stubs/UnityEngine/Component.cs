@@ -13,9 +13,7 @@ namespace UnityEngine
 		public string tag { get { return m_GO.tag; } set { m_GO.tag = value; } }
 		public override string name { get { return m_GO.name; } set { m_GO.name = value; } }
 
-		public Component GetComponent(Type type) => m_GO.GetComponent(type);
 		public T GetComponent<T>() => m_GO.GetComponent<T>();
-		public T GetComponentInChildren<T>() => m_GO.GetComponentInChildren<T>();
 		public T GetComponentInParent<T>() => m_GO.GetComponentInParent<T>();
 	}
 
@@ -39,13 +37,6 @@ namespace UnityEngine
 			}
 			return Scheduler.Start(this, routine);
 		}
-
-		public void StopCoroutine(Coroutine routine)
-		{
-			if (routine != null) routine.stopped = true;
-		}
-
-		public void StopAllCoroutines() => Scheduler.Stop(c => c.owner == this);
 	}
 
 	[AttributeUsage(AttributeTargets.Field)]

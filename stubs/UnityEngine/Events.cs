@@ -15,9 +15,7 @@ namespace UnityEngine.Events
 
 		public void AddListener(UnityAction call) { listeners.Add(call); }
 
-		public void RemoveListener(UnityAction call) { listeners.Remove(call); }
-
-		// Listeners added or removed during the call take effect from the next Invoke.
+		// Listeners added during the call take effect from the next Invoke.
 		public void Invoke()
 		{
 			foreach (var call in listeners.ToArray()) call();

@@ -12,8 +12,6 @@ namespace UnityEngine
 		public string tag { get; set; } = "Untagged";
 
 		// A new object is a root of the scene (last in StandIn.Roots).
-		public GameObject() : this("New Game Object") { }
-
 		public GameObject(string name, params Type[] components) : this(name, new Transform())
 		{
 			StandIn.Roots.Add(this);

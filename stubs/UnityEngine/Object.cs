@@ -17,7 +17,6 @@ namespace UnityEngine
 		static bool Dead(Object o) => (object)o == null || o.destroyed;
 		public static bool operator ==(Object a, Object b) => Dead(a) && Dead(b) || (object)a == (object)b;
 		public static bool operator !=(Object a, Object b) => !(a == b);
-		public static implicit operator bool(Object o) => !Dead(o);
 
 		public override string ToString() => name + " (" + GetType().FullName + ")";
 
@@ -46,23 +45,10 @@ namespace UnityEngine
 			foreach (var child in go.transform.children) Kill(child.gameObject);
 		}
 
-		public static T Instantiate<T>(T original) where T : Object
-		{
-			var t = original is GameObject g ? g.transform : ((Component)(Object)original).transform;
-			return Instantiate(original, t.position, t.rotation, null);
-		}
-
-		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => Instantiate(original, position, rotation, null);
-
-		// Keeps the original's local pose under parent.
-		public static T Instantiate<T>(T original, Transform parent) where T : Object => Clone(original, parent, false, default, default);
-
-		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object =>
-			Clone(original, parent, true, position, rotation);
-
 		// The clone gets the same component types with their serialized fields (see Copy); references to
-		// objects inside the cloned hierarchy point at the clone's own objects.
-		static T Clone<T>(T original, Transform parent, bool place, Vector3 position, Quaternion rotation) where T : Object
+		// objects inside the cloned hierarchy point at the clone's own objects. It is a root at the
+		// original's world pose.
+		public static T Instantiate<T>(T original) where T : Object
 		{
 			var src = original as GameObject ?? ((Component)(Object)original).gameObject;
 			var map = new Dictionary<Object, Object>();
@@ -70,12 +56,9 @@ namespace UnityEngine
 			foreach (var pair in map)
 				if (pair.Key is Component c) Copy(c, (Component)pair.Value, map);
 			copy.name = src.name + "(Clone)";
-			copy.transform.Attach(parent);
-			if (place)
-			{
-				copy.transform.position = position;
-				copy.transform.rotation = rotation;
-			}
+			copy.transform.Attach(null);
+			copy.transform.position = src.transform.position;
+			copy.transform.rotation = src.transform.rotation;
 			return (T)map[original];
 		}
 

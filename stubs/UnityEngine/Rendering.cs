@@ -132,7 +132,6 @@ namespace UnityEngine
 	{
 		public string text = "";
 		public int fontSize;
-		public Color color = Color.white;
 	}
 
 	public class ParticleSystem : Component
@@ -141,8 +140,6 @@ namespace UnityEngine
 		public int playCount;
 
 		public void Play() { isPlaying = true; playCount++; }
-
-		public void Stop() { isPlaying = false; }
 	}
 
 	public enum PlayMode { StopSameLayer, StopAll }

@@ -57,13 +57,7 @@ namespace UnityEngine
 		private static void Set(string key, object value) { Prefs[key] = value; Save(); }
 
 		public static int GetInt(string key, int defaultValue = 0) { return Get(key, defaultValue); }
-		public static float GetFloat(string key, float defaultValue = 0f) { return Get(key, defaultValue); }
-		public static string GetString(string key, string defaultValue = "") { return Get(key, defaultValue); }
 		public static void SetInt(string key, int value) { Set(key, value); }
-		public static void SetFloat(string key, float value) { Set(key, value); }
-		public static void SetString(string key, string value) { Set(key, value); }
-		public static bool HasKey(string key) { return Prefs.ContainsKey(key); }
-		public static void DeleteKey(string key) { if (Prefs.Remove(key)) Save(); }
 
 		public static void Save()
 		{
@@ -98,8 +92,6 @@ namespace UnityEngine
 	public static class Debug
 	{
 		public static void Log(object message) { StandIn.Print(Convert.ToString(message)); }
-		public static void LogWarning(object message) { StandIn.Print("Warning: " + message); }
-		public static void LogError(object message) { StandIn.Print("Error: " + message); }
 	}
 
 	public static class Handheld
@@ -189,8 +181,6 @@ namespace UnityEngine
 		public string url { get; private set; }
 		public bool isDone { get { return done; } }
 		public string error { get; private set; }
-		public byte[] bytes { get { return data ?? new byte[0]; } }
-		public string text { get { return Encoding.UTF8.GetString(bytes); } }
 
 		public WWW(string url)
 		{
@@ -248,7 +238,6 @@ namespace UnityEngine
 		public T GetStatic<T>(string fieldName) { return Answer<T>("GetStatic", fieldName, new object[0]); }
 		public T Get<T>(string fieldName) { return Answer<T>("Get", fieldName, new object[0]); }
 		public T Call<T>(string methodName, params object[] args) { return Answer<T>("Call", methodName, args); }
-		public void Call(string methodName, params object[] args) { Answer<object>("Call", methodName, args); }
 	}
 
 	public class AndroidJavaClass : AndroidJavaObject
@@ -283,11 +272,6 @@ namespace UnityEngine.Advertisements
 	// Always ready; each ad is printed and reported as watched at once.
 	public static class Advertisement
 	{
-		public static bool isInitialized { get { return true; } }
-
-		public static void Initialize(string gameId, bool testMode) { StandIn.Print("Advertisement.Initialize " + gameId + (testMode ? " (test mode)" : "")); }
-
-		public static bool IsReady() { return true; }
 		public static bool IsReady(string placementId) { return true; }
 
 		public static void Show(string placementId, ShowOptions options)
