@@ -54,8 +54,6 @@ public static class Host
 				case "wait" when parts.Length > 1:
 					Wait(float.Parse(parts[1], CultureInfo.InvariantCulture));
 					break;
-				case "quit":
-					return "";
 				default:
 					return "commands: tap NAME [VALUE], drag DX (screen widths), wait S (seconds), quit";
 			}
@@ -73,7 +71,7 @@ public static class Host
 	static string Tap(string name, string value)
 	{
 		var named = Buttons().Where(b => b.name == name).ToList();
-		var button = named.Count == 1 && (value == null || Scene.ValueHandlers.ContainsKey(named[0].gameObject) || Label(named[0]) == value)
+		var button = named.Count == 1 && (value == null || Scene.ValueHandlers.ContainsKey(named[0].gameObject))
 			? named[0] : named.FirstOrDefault(b => Label(b) == value);
 		if (button == null)
 		{
@@ -164,7 +162,9 @@ public static class Host
 			if (p.GetMovingEnabled()) sb.Append(" moving");
 			if (aim == null && dz > 0.05f) aim = target ?? off;
 		}
-		// A swipe of dx turns the pole by about dx * 360 * revolutions * 1.07 (the coast after release).
+		// A swipe of dx turns the pole by about dx * 360 * revolutions * 1.07: after release it coasts on
+		// Drag's last step (1 - sin(0.45 pi) = 0.0123 of the swipe) times 0.85 / (1 - 0.85), 0.85 being the
+		// scene's rotationDampening. Swipes over about 0.7 hit the cap of 20 degrees a frame and turn less.
 		if (aim != null)
 			sb.AppendFormat(CultureInfo.InvariantCulture, " | steer: drag {0:0.00}",
 				-aim.Value / (360f * Scene.RevolutionsPerScreenWidth * 1.07f) * (App.controlsInverted ? -1 : 1));

@@ -173,19 +173,26 @@ public class AppController : MonoBehaviour
     }
 
     /// <summary>
+    /// Today as the stored dates keep it.
+    /// </summary>
+    private static string TodayString()
+    {
+        return Today().ToString(DateFormat, CultureInfo.InvariantCulture);
+    }
+
+    /// <summary>
     /// Counts the days in a row from the day of the last session: the same day leaves the count,
     /// the next day adds one, any other day starts again at 1. The maximum is kept beside it.
     /// </summary>
     public void UpdateDayTimer()
     {
-        string today = Today().ToString(DateFormat, CultureInfo.InvariantCulture);
+        string today = TodayString();
         string last = Native.GetKeychainString(SaveKeys.LastSessionDate);
         if (last == today)
             return;
 
         DateTime lastDate;
-        bool nextDay = last != null
-            && DateTime.TryParseExact(last, DateFormat, CultureInfo.InvariantCulture, DateTimeStyles.None, out lastDate)
+        bool nextDay = DateTime.TryParseExact(last, DateFormat, CultureInfo.InvariantCulture, DateTimeStyles.None, out lastDate)
             && lastDate.AddDays(1) == Today();
         daysInARow = nextDay ? daysInARow + 1 : 1;
 
@@ -200,9 +207,7 @@ public class AppController : MonoBehaviour
     /// </summary>
     public void UpdateFirebaseTimer()
     {
-        string today = Today().ToString(DateFormat, CultureInfo.InvariantCulture);
-        if (Native.GetKeychainString(SaveKeys.LastFirebaseRefreshDate) != today)
-            Native.SetKeychainString(SaveKeys.LastFirebaseRefreshDate, today);
+        Native.SetKeychainString(SaveKeys.LastFirebaseRefreshDate, TodayString());
     }
 
     // ads
@@ -304,11 +309,7 @@ public class AppController : MonoBehaviour
         if (storeWorking)
             return;
 
-        if (Native.PurchaseProduct(removeAdsProductId) == 0)
-        {
-            Native.ShowSimpleAlert("Purchases are turned off on this device.");
-            return;
-        }
+        Native.PurchaseProduct(removeAdsProductId);
         StartStoreWait();
     }
 

@@ -19,7 +19,6 @@ public class ShopController : MonoBehaviour
     [SerializeField] private GameObject shopPanel;
 
     [Header("Balls, one entry each")]
-    [SerializeField] private Button[] ballButtons;
     [SerializeField] private GameObject[] ballLocks;
     [SerializeField] private GameObject[] ballCurrentMarks;
     [SerializeField] private MeshRenderer[] ballPreviews;
@@ -87,7 +86,7 @@ public class ShopController : MonoBehaviour
     /// </summary>
     public void UpdateAll()
     {
-        for (int i = 0; i < ballButtons.Length; i++)
+        for (int i = 0; i < ballLocks.Length; i++)
         {
             ballLocks[i].SetActive(!appController.ballCompletions[i]);
             ballCurrentMarks[i].SetActive(i == currentBallIndex);
@@ -128,8 +127,7 @@ public class ShopController : MonoBehaviour
 
     public void OnChallengeStart()
     {
-        shopButtonAnimation.Play("shop-button-pop-away");
-        buttonAway = true;
+        OnStartGame();
     }
 
     public void OnBackToStart()

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Text.RegularExpressions;
 using UnityEngine;
@@ -19,25 +18,12 @@ public class AppTests
 	[DllImport("__Internal")]
 	static extern void _StandInSetStoreAnswer(int status);
 
-	static int Score(string screen)
+	// A player's steering by the screen's hint until done says so, which it must within 30 s.
+	static string Steer(Func<bool> done)
 	{
-		var m = Regex.Match(screen, @"text scoreText: (\d+)");
-		return m.Success ? int.Parse(m.Groups[1].Value) : -1;
-	}
-
-	static int Count(string text) => StandIn.Printed.Count(l => l.Contains(text));
-
-	// A player's steering: drags by the screen's "steer: drag X" hint when the next platform is off,
-	// otherwise waits a moment, until done says so.
-	static string Steer(string s, Func<string, bool> done)
-	{
-		for (int i = 0; i < 600 && !done(s); i++)
-		{
-			var m = Regex.Match(s, @"steer: drag (\S+)");
-			bool off = m.Success && Math.Abs(float.Parse(m.Groups[1].Value, CultureInfo.InvariantCulture)) > 0.02f;
-			s = Host.Run(off ? "drag " + m.Groups[1].Value : "wait 0.05");
-		}
-		Assert.True(done(s), s);
+		Fresh.Steer(30f, done);
+		var s = Host.Screen();
+		Assert.True(done(), s);
 		return s;
 	}
 
@@ -59,21 +45,6 @@ public class AppTests
 		Host.Wait(1f);
 		return WaitFor("startButton");
 	}
-
-	// Challenge #1 (bounce on 10 platforms) from the menu, up to its first bounce.
-	static string StartChallenge()
-	{
-		Host.Run("tap challengesButton");
-		Host.Run("wait 0.5");
-		Host.Run("tap circle 1");
-		Host.Run("tap levelStartButton");
-		Host.Run("wait 1");
-		return Host.Run("tap startButton");
-	}
-
-	// A scene setting that the scene file would give (the interval of the timed interstitial).
-	static void SetInterval(float seconds) =>
-		typeof(AppController).GetField("interstitialInterval", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(Host.App, seconds);
 
 	static string Day(int daysAgo) => DateTime.Now.Date.AddDays(-daysAgo).ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
 
@@ -119,9 +90,9 @@ public class AppTests
 	[Fact]
 	public void Job5_DeathAt20OffersARevive_ItsExpiryGoesBackToTheMenu()
 	{
-		Fresh.Launch();
-		Host.Run("wait 1");
-		Steer(Host.Run("tap startButton"), x => Score(x) >= 20);
+		Fresh.Menu();
+		Host.Run("tap startButton");
+		Steer(() => Fresh.Score() >= 20);
 		// The player stops steering; the ball misses and dies, the camera shakes.
 		var camera = Scene.Get<CameraRig>(Host.Game, "cameraRig").transform;
 		float shake = 0f;
@@ -132,7 +103,7 @@ public class AppTests
 		}
 		Assert.True(shake > 0.01f);
 		Assert.True(Fresh.Printed("Handheld.Vibrate"));
-		int score = Score(Host.Screen());
+		int score = int.Parse(Fresh.Text(Host.Screen(), "scoreText"));
 		Assert.True(score >= 20);
 
 		var countdown = new List<string>();
@@ -166,8 +137,9 @@ public class AppTests
 		var s = Host.Screen();
 		for (int i = 0; i < 150 && !(s = Host.Run("wait 0.1")).Contains("challengesButton"); i++)
 			Assert.DoesNotContain("reviveButton", s);
-		Assert.InRange(Score(s), 0, 19);
-		Assert.Contains("best: " + Score(s), s);
+		int score = int.Parse(Fresh.Text(s, "scoreText"));
+		Assert.InRange(score, 0, 19);
+		Assert.Contains("best: " + score, s);
 		Assert.False(Fresh.Printed("Handheld.Vibrate"));
 		Assert.False(Fresh.Printed("Advertisement.Show"));
 	}
@@ -175,11 +147,11 @@ public class AppTests
 	[Fact]
 	public void Job6_ReviveThroughTheRewardedAdPlaysOnOnce()
 	{
-		Fresh.Launch();
-		Host.Run("wait 1");
-		Steer(Host.Run("tap startButton"), x => Score(x) >= 20);
+		Fresh.Menu();
+		Host.Run("tap startButton");
+		Steer(() => Fresh.Score() >= 20);
 		var s = WaitFor("reviveButton (5)", 5f);
-		int score = Score(s);
+		int score = int.Parse(Fresh.Text(s, "scoreText"));
 		s = Host.Run("tap reviveButton");
 		Assert.True(Fresh.Printed("Advertisement.Show rewardedVideo"));
 		Assert.DoesNotContain("reviveButton", s);
@@ -187,14 +159,14 @@ public class AppTests
 		// The platforms are relaid straight ahead of the ball, which bounces again and scores.
 		s = Host.Run("wait 0.8");
 		Assert.Matches(@"view: pole 0°, ball [\d.]+ up \| [+-]?\d° z", s);
-		s = Steer(s, x => Score(x) > score);
+		s = Steer(() => Fresh.Score() > score);
 		Assert.Equal(1, Host.App.lifetimeTotalRevivesUsed);
 
 		// A second death in the same round offers no revive.
 		for (int i = 0; i < 80 && !s.Contains("challengesButton"); i++)
 			Assert.DoesNotContain("reviveButton", s = Host.Run("wait 0.25"));
 		Assert.Contains("challengesButton", s);
-		Assert.Equal(1, Count("Advertisement.Show rewardedVideo"));
+		Assert.Equal(1, Fresh.Count("Advertisement.Show rewardedVideo"));
 		Fresh.Restart();
 		Assert.Equal(1, Native.GetKeychainInt(SaveKeys.LifetimeTotalRevivesUsed, 0));
 		Assert.Equal(1, Host.App.lifetimeTotalRevivesUsed);
@@ -203,8 +175,7 @@ public class AppTests
 	[Fact]
 	public void Job11_RemoveAdsAndRestoreAnsweredUnpaidAlertAndStayFree()
 	{
-		Fresh.Launch();
-		Host.Run("wait 1");
+		Fresh.Menu();
 		int alerts = _StandInAlertCount();
 		var icon = Scene.Get<LoadingIcon>(Host.Menu, "loadingIcon").gameObject;
 		Host.Run("tap removeAdsButton");
@@ -229,8 +200,7 @@ public class AppTests
 	[Fact]
 	public void PurchaseThatSucceedsRemovesAdsForGood()
 	{
-		Fresh.Launch();
-		Host.Run("wait 1");
+		Fresh.Menu();
 		int alerts = _StandInAlertCount();
 		_StandInSetStoreAnswer(1);
 		Host.Run("tap removeAdsButton");
@@ -240,7 +210,7 @@ public class AppTests
 		Assert.Equal(alerts, _StandInAlertCount());
 
 		Fresh.Restart();
-		SetInterval(0f);
+		Scene.Set(Host.App, "interstitialInterval", 0f);
 		Assert.DoesNotContain("removeAdsButton", Round());
 		Assert.False(Fresh.Printed("Advertisement.Show"));
 	}
@@ -253,23 +223,24 @@ public class AppTests
 		Native.SetKeychainInt(SaveKeys.LifetimeTotalGamesPlayed, 1);
 		Fresh.Restart();
 		// Unsteered rounds here last about 2 s of play each; an interstitial is due after 3 s.
-		SetInterval(3f);
+		Scene.Set(Host.App, "interstitialInterval", 3f);
 		Round();
-		Assert.Equal(0, Count("Advertisement.Show video"));
+		Assert.Equal(0, Fresh.Count("Advertisement.Show video"));
 		Round();
-		Assert.Equal(1, Count("Advertisement.Show video"));
+		Assert.Equal(1, Fresh.Count("Advertisement.Show video"));
 		// The count starts again after an interstitial.
 		Round();
-		Assert.Equal(1, Count("Advertisement.Show video"));
+		Assert.Equal(1, Fresh.Count("Advertisement.Show video"));
 
 		// The fifth game, a won challenge with no interstitial allowed there: the review prompt.
 		Host.App.interstitialDuringChallenge = false;
 		Assert.False(Fresh.Printed("Device.RequestStoreReview"));
-		Steer(StartChallenge(), x => Fresh.Printed("GameAnalytics: Complete chal 0"));
+		Fresh.StartLevel(1);
+		Steer(() => Fresh.Printed("GameAnalytics: Complete chal 0"));
 		WaitFor("challengesButton (1/50)", 3f);
 		Assert.Equal(5, Host.App.lifetimeTotalGamesPlayed);
-		Assert.Equal(1, Count("Device.RequestStoreReview"));
-		Assert.Equal(1, Count("Advertisement.Show video"));
+		Assert.Equal(1, Fresh.Count("Device.RequestStoreReview"));
+		Assert.Equal(1, Fresh.Count("Advertisement.Show video"));
 	}
 
 	[Fact]
@@ -283,9 +254,8 @@ public class AppTests
 	[Fact]
 	public void Job14_AnalyticsEventsOnlyWhenOptedIn()
 	{
-		Fresh.Launch();
-		Host.Run("wait 1");
-		int score = Score(Round());
+		Fresh.Menu();
+		int score = int.Parse(Fresh.Text(Round(), "scoreText"));
 		Assert.True(Fresh.Printed("GameAnalytics: Start game"));
 		Assert.True(Fresh.Printed("GameAnalytics: Complete game " + score));
 
@@ -298,10 +268,11 @@ public class AppTests
 	[Fact]
 	public void ChallengeFailedPartwayReportsItsPercentage()
 	{
-		Fresh.Launch();
-		Host.Run("wait 1");
+		Fresh.Menu();
 		// Three of the ten platforms, then the player stops steering: FAIL, reported with the share done.
-		Steer(StartChallenge(), x => x.Contains("progressMask: 30%"));
+		Fresh.StartLevel(1);
+		Steer(() => Scene.Get<Image>(Host.Menu, "progressMask").fillAmount >= 0.295f);
+		Assert.Contains("progressMask: 30%", Host.Screen());
 		WaitFor("text levelFailText: FAIL", 10f);
 		var fail = StandIn.Printed.Single(l => l.StartsWith("GameAnalytics: Fail"));
 		Assert.Matches(@"^GameAnalytics: Fail chal 0 [1-9]0$", fail);

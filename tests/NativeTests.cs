@@ -1,6 +1,4 @@
-using System;
 using System.IO;
-using System.Linq;
 using System.Runtime.InteropServices;
 using UnityEngine;
 using Xunit;
@@ -12,11 +10,9 @@ public class NativeTests
 	static extern void _StandInSetDataFolder(string folder);
 
 	// A fresh program whose PlayerPrefs, keychain and files live in a new temp folder.
-	static string Fresh()
+	static string Start()
 	{
-		string dir = Path.Combine(Path.GetTempPath(), "native-" + Guid.NewGuid().ToString("N"));
-		Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", dir + "/persistent");
-		Environment.SetEnvironmentVariable("UNITY_STREAMING_ASSETS_PATH", dir + "/streaming");
+		string dir = Fresh.Folder("native");
 		_StandInSetDataFolder(dir + "/persistent");
 		StandIn.Reset();
 		return dir;
@@ -25,7 +21,7 @@ public class NativeTests
 	[Fact]
 	public void Job17_StorageFilesAndHapticsOutliveARestart()
 	{
-		string dir = Fresh();
+		string dir = Start();
 		Native.SetKeychainString("player", "ana");
 		Native.SetKeychainInt("coins", 42);
 		Native.SetKeychainBool("sound", true);
@@ -44,8 +40,8 @@ public class NativeTests
 		// The Java lookups are made once at most; each call asks for the haptic.
 		Native.HapticFeedback(0);
 		Native.HapticFeedback(1);
-		Assert.Equal(2, StandIn.Printed.Count(l => l.Contains("Call performHapticFeedback")));
-		Assert.True(StandIn.Printed.Count(l => l.Contains("GetStatic VIRTUAL_KEY")) <= 1);
+		Assert.Equal(2, Fresh.Count("Call performHapticFeedback"));
+		Assert.True(Fresh.Count("GetStatic VIRTUAL_KEY") <= 1);
 
 		StandIn.Reset();
 		Assert.Equal("ana", Native.GetKeychainString("player"));
@@ -57,7 +53,7 @@ public class NativeTests
 	[Fact]
 	public void StoredValuesReadBackByTheirRules()
 	{
-		Fresh();
+		Start();
 		// No value: null string, the defaults for ints and bools.
 		Assert.Null(Native.GetKeychainString("none"));
 		Assert.Equal(7, Native.GetKeychainInt("none", 7));

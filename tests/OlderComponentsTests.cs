@@ -1,7 +1,4 @@
-using System;
-using System.IO;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -13,25 +10,20 @@ public class OlderComponentsTests
 
 	public OlderComponentsTests()
 	{
-		string dir = Path.Combine(Path.GetTempPath(), "older-" + Guid.NewGuid().ToString("N"));
-		Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", dir + "/persistent");
-		Environment.SetEnvironmentVariable("UNITY_STREAMING_ASSETS_PATH", dir + "/streaming");
+		Fresh.Folder("older");
 		StandIn.Reset();
 	}
 
-	// A [SerializeField] as Unity's loader sets it, and read back.
-	static void Set(object o, string field, object value) { o.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(o, value); }
-	static T Get<T>(object o, string field) { return (T) o.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(o); }
 	static T Ui<T>(string name) where T : Component { return new GameObject(name).AddComponent<T>(); }
 
 	static ProgressController Progress()
 	{
 		var pc = new GameObject("progress", typeof(Button)).AddComponent<ProgressController>();
-		Set(pc, "progSectorImage", Ui<Image>("sector"));
-		Set(pc, "backgroundImage", Ui<Image>("background"));
-		Set(pc, "levelText", Ui<Text>("level"));
-		Set(pc, "newBestText", Ui<Text>("newBest"));
-		Set(pc, "levelPopAnim", Ui<Animation>("pop"));
+		Scene.Set(pc, "progSectorImage", Ui<Image>("sector"));
+		Scene.Set(pc, "backgroundImage", Ui<Image>("background"));
+		Scene.Set(pc, "levelText", Ui<Text>("level"));
+		Scene.Set(pc, "newBestText", Ui<Text>("newBest"));
+		Scene.Set(pc, "levelPopAnim", Ui<Animation>("pop"));
 		return pc;
 	}
 
@@ -40,13 +32,13 @@ public class OlderComponentsTests
 		var pc = new GameObject("progressOld").AddComponent<ProgressController_Old>();
 		var circles = new[] { Ui<Image>("left"), Ui<Image>("right") };
 		foreach (var c in circles) c.gameObject.AddComponent<Animation>();
-		Set(pc, "leftRightImages", circles);
-		Set(pc, "leftRightTexts", new[] { Ui<Text>("leftText"), Ui<Text>("rightText") });
-		Set(pc, "sliderFillImage", Ui<Image>("fill"));
-		Set(pc, "slider", new GameObject("slider").AddComponent<Slider>());
-		Get<Slider>(pc, "slider").maxValue = 20;
-		Set(pc, "progressParts", new[] { new GameObject("bar"), new GameObject("knob") });
-		Set(pc, "sliderBackgroundImage", Ui<Image>("barBackground"));
+		Scene.Set(pc, "leftRightImages", circles);
+		Scene.Set(pc, "leftRightTexts", new[] { Ui<Text>("leftText"), Ui<Text>("rightText") });
+		Scene.Set(pc, "sliderFillImage", Ui<Image>("fill"));
+		Scene.Set(pc, "slider", new GameObject("slider").AddComponent<Slider>());
+		Scene.Get<Slider>(pc, "slider").maxValue = 20;
+		Scene.Set(pc, "progressParts", new[] { new GameObject("bar"), new GameObject("knob") });
+		Scene.Set(pc, "sliderBackgroundImage", Ui<Image>("barBackground"));
 		return pc;
 	}
 
@@ -75,16 +67,16 @@ public class OlderComponentsTests
 		var pc = Progress();
 		pc.ToStart(false, 3, Blue);
 		pc.SetProgressPerc(0.437f);
-		Assert.Equal(0.42f, Get<Image>(pc, "progSectorImage").fillAmount, 4);
+		Assert.Equal(0.42f, Scene.Get<Image>(pc, "progSectorImage").fillAmount, 4);
 		pc.ShowNewBest();
 		pc.ShowNewBest();
-		Assert.Equal(new[] { "new-best-anim" }, Get<Animation>(pc, "levelPopAnim").played);
+		Assert.Equal(new[] { "new-best-anim" }, Scene.Get<Animation>(pc, "levelPopAnim").played);
 
 		var old = OldProgress();
 		old._Start(5, Blue);
 		old.SetProgressPerc(0.49f);
-		Assert.Equal(new[] { "5", "6" }, Get<Text[]>(old, "leftRightTexts").Select(t => t.text));
-		Assert.Equal(9f, Get<Slider>(old, "slider").value);
+		Assert.Equal(new[] { "5", "6" }, Scene.Get<Text[]>(old, "leftRightTexts").Select(t => t.text));
+		Assert.Equal(9f, Scene.Get<Slider>(old, "slider").value);
 
 		var platform = Platform();
 		var controller = platform.GetComponent<PlatformController_Old1>();
@@ -116,22 +108,22 @@ public class OlderComponentsTests
 		pc.SetProgressPerc(0.5f);
 		pc.ShowNewBest();
 		pc.ToStart(true, 4, Blue);
-		Assert.Equal(0f, Get<Image>(pc, "progSectorImage").fillAmount);
-		Assert.Equal("3", Get<Text>(pc, "levelText").text);
+		Assert.Equal(0f, Scene.Get<Image>(pc, "progSectorImage").fillAmount);
+		Assert.Equal("3", Scene.Get<Text>(pc, "levelText").text);
 		pc.ShowNewBest();
-		Assert.Equal(new[] { "new-best-anim", "level-reset", "new-best-anim" }, Get<Animation>(pc, "levelPopAnim").played);
+		Assert.Equal(new[] { "new-best-anim", "level-reset", "new-best-anim" }, Scene.Get<Animation>(pc, "levelPopAnim").played);
 
 		// The old slider eases down over 0.25 s and ends at exactly 0.
 		var old = OldProgress();
 		old._Start(5, Blue);
 		old.SetProgressPerc(0.5f);
 		old.ToStart(true, 6, Blue);
-		var slider = Get<Slider>(old, "slider");
+		var slider = Scene.Get<Slider>(old, "slider");
 		for (int f = 0; f < 5; f++) StandIn.Frame();
 		Assert.InRange(slider.value, 0.01f, 9.99f);
 		for (int f = 0; f < 15; f++) StandIn.Frame();
 		Assert.Equal(0f, slider.value);
-		Assert.Equal("5", Get<Text[]>(old, "leftRightTexts")[0].text);
+		Assert.Equal("5", Scene.Get<Text[]>(old, "leftRightTexts")[0].text);
 	}
 
 	[Fact]

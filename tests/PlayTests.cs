@@ -12,67 +12,25 @@ using Xunit;
 // host's scene: taps, drags and waits, steering by the screen's hint.
 public class PlayTests
 {
-	// A first launch, waited until the start button is up.
-	static string Menu()
-	{
-		Fresh.Launch();
-		return Host.Run("wait 1");
-	}
-
-	static string Text(string screen, string name)
-	{
-		var m = Regex.Match(screen, "text " + name + ": (.*)");
-		return m.Success ? m.Groups[1].Value : null;
-	}
-
 	static float Pole(string screen) => float.Parse(Regex.Match(screen, @"pole ([+-]?\d+)°").Groups[1].Value, CultureInfo.InvariantCulture);
-
-	// The score text's number, read as the screen shows it, but without printing the screen.
-	static int Score() => int.Parse(Scene.Get<Text>(Host.Menu, "scoreText").text);
-
-	static T Get<T>(object o, string field) => Scene.Get<T>(o, field);
-
-	// Plays by the screen's steering hint until stop() or the time is up; a nudge lands the ball
-	// beside a spot instead of on it. Returns the score each landing gave.
-	static List<int> Steer(float seconds, Func<bool> stop = null, float nudge = 0f)
-	{
-		var steps = new List<int>();
-		int score = Score();
-		for (int f = 0; f < seconds * 60 && (stop == null || !stop()); f += 6)
-		{
-			// The screen's 3D-view line alone (the whole screen costs more to print than a frame).
-			string view = Host.View();
-			var m = Regex.Match(view, @"steer: drag (-?[\d.]+)");
-			float x = m.Success ? float.Parse(m.Groups[1].Value, CultureInfo.InvariantCulture) : 0f;
-			// The next platform: its angle and its spot's, when it has one.
-			var next = Regex.Matches(view, @"\| ([+-]?\d+)° z(-?[\d.]+)( spot([+-]?\d+)°)?").Cast<Match>()
-				.FirstOrDefault(n => float.Parse(n.Groups[2].Value, CultureInfo.InvariantCulture) > 0.05f);
-			if (nudge != 0f && next != null && next.Groups[4].Success)
-				x -= int.Parse(next.Groups[1].Value) >= int.Parse(next.Groups[4].Value) ? nudge : -nudge;
-			if (Math.Abs(x) > 0.02f) { Host.Drag(x); f += 6; }
-			else Host.Wait(0.1f);
-			if (Score() != score) { steps.Add(Score() - score); score = Score(); }
-		}
-		return steps;
-	}
 
 	[Fact]
 	public void Job2_EndlessRoundScoresLandingsAndScrollsTheWorld()
 	{
-		Menu();
+		Fresh.Menu();
 		string s = Host.Run("tap startButton");
-		Assert.Equal("0", Text(s, "scoreText"));
-		Assert.Null(Text(s, "title"));
+		Assert.Equal("0", Fresh.Text(s, "scoreText"));
+		Assert.Null(Fresh.Text(s, "title"));
 		Assert.DoesNotContain("startButton", s);
-		var tube = Get<List<GameObject>>(Host.Game, "spawnedTubes")[0].transform;
+		var tube = Scene.Get<List<GameObject>>(Host.Game, "spawnedTubes")[0].transform;
 		float tubeZ = tube.position.z;
 
-		var steps = Steer(3f);
+		var steps = Fresh.Steer(3f);
 		s = Host.Screen();
 		// Each landing scores one (no spot yet), shown in the score text and over the platform.
 		Assert.Equal(new[] { 1, 1, 1, 1, 1, 1 }, steps);
-		Assert.Equal("6", Text(s, "scoreText"));
-		Assert.Equal("+1", Text(s, "plusText"));
+		Assert.Equal("6", Fresh.Text(s, "scoreText"));
+		Assert.Equal("+1", Fresh.Text(s, "plusText"));
 		// The platforms move back one gap a landing: those behind z -15 go back to the pool and a new
 		// one comes ahead for each landing. The tubes scroll with the round.
 		var platforms = Host.Game.GetSpawnedPlatforms();
@@ -84,7 +42,7 @@ public class PlayTests
 	[Fact]
 	public void Job3_DragTurnsThePoleClampedCoastingAndInverted()
 	{
-		Menu();
+		Fresh.Menu();
 		// Outside a round a drag leaves the pole.
 		Assert.Equal(0f, Pole(Host.Run("drag 0.5")));
 		Host.Run("tap startButton");
@@ -96,12 +54,12 @@ public class PlayTests
 		Assert.Equal(coasted, Pole(Host.Run("wait 0.3")));
 
 		// A whole width would be 180 degrees; no frame turns more than 20, so it comes short, either way.
-		Menu();
+		Fresh.Menu();
 		Host.Run("tap startButton");
 		Assert.InRange(Pole(Host.Run("drag 1")), 150f, 160f);
 		Assert.InRange(Pole(Host.Run("drag -1")), -4f, 4f);
 
-		Menu();
+		Fresh.Menu();
 		Host.Run("tap settingsButton");
 		Host.Run("tap infoButton");
 		Assert.Contains("(Invert Controls: ON)", Host.Run("tap invertControlsButton"));
@@ -113,36 +71,36 @@ public class PlayTests
 	[Fact]
 	public void Job4_SpotsRaiseTheStepAMissResetsItShootersRecolourMovingPlatformsSway()
 	{
-		Menu();
+		Fresh.Menu();
 		Host.Run("tap startButton");
 		// The height of the next platform, laid before the spots below.
-		Func<float> height = () => Get<Transform>(Host.Game.GetSpawnedPlatforms().First(p => p.GetZPos() > 1f), "platformInner").localScale.y;
+		Func<float> height = () => Scene.Get<Transform>(Host.Game.GetSpawnedPlatforms().First(p => p.GetZPos() > 1f), "platformInner").localScale.y;
 		// Two spots hit: each raises the score a landing gives by one, and the platforms grow.
-		var steps = Steer(10f, () => Get<int>(Host.Game, "platformProgressionIndex") == 2);
+		var steps = Fresh.Steer(10f, () => Scene.Get<int>(Host.Game, "platformProgressionIndex") == 2);
 		Assert.Equal(new[] { 1, 1, 1, 1, 1, 1, 1, 1, 2, 3 }, steps);
-		Assert.Equal("+3", Text(Host.Screen(), "plusText"));
+		Assert.Equal("+3", Fresh.Text(Host.Screen(), "plusText"));
 		Host.Wait(0.3f);
 		Assert.Equal(0.25f, height(), 3);
 		// Landing beside the next spot puts the step back to one and the platforms down.
-		Assert.Equal(new[] { 1 }, Steer(3f, () => Score() > 13, 0.07f));
-		Assert.Equal("+1", Text(Host.Screen(), "plusText"));
+		Assert.Equal(new[] { 1 }, Fresh.Steer(3f, () => Fresh.Score() > 13, 0.07f));
+		Assert.Equal("+1", Fresh.Text(Host.Screen(), "plusText"));
 		Host.Wait(0.3f);
 		Assert.Equal(0.15f, height(), 3);
 
 		// A shooter hit sends a ball to each platform from its own on, which takes the next colour.
-		Steer(20f, () => Get<long>(Host.Game, "shooterHitCount") > 0);
+		Fresh.Steer(20f, () => Scene.Get<long>(Host.Game, "shooterHitCount") > 0);
 		var platforms = Host.Game.GetSpawnedPlatforms().ToList();
 		int hit = platforms.FindIndex(p => p.GetShooterEnabled());
-		Func<PlatformController, Color> colour = p => Get<MeshRenderer>(p, "innerRenderer").material.color;
+		Func<PlatformController, Color> colour = p => Scene.Get<MeshRenderer>(p, "innerRenderer").material.color;
 		var before = platforms.Select(colour).ToList();
-		Steer(1f);
+		Fresh.Steer(1f);
 		var after = platforms.Select(colour).ToList();
 		Assert.Equal(before[hit - 1], after[hit - 1]);
 		Assert.All(Enumerable.Range(hit, platforms.Count - hit), i => Assert.Equal(new Color(0.3f, 0.85f, 0.4f), after[i]));
 		Assert.NotEqual(before[hit], after[hit]);
 
 		// A moving platform sways about its place on the ring; the others stay.
-		Steer(20f, () => Host.Game.GetSpawnedPlatforms().Any(p => p.GetMovingEnabled()));
+		Fresh.Steer(20f, () => Host.Game.GetSpawnedPlatforms().Any(p => p.GetMovingEnabled()));
 		var moving = Host.Game.GetSpawnedPlatforms().First(p => p.GetMovingEnabled());
 		var still = Host.Game.GetSpawnedPlatforms().Last(p => !p.GetMovingEnabled());
 		Func<PlatformController, float> ring = p => (float) (Math.Atan2(p.GetLocalPos().y, p.GetLocalPos().x) * 180 / Math.PI);
@@ -157,27 +115,27 @@ public class PlayTests
 	[Fact]
 	public void Job7_AChallengeWonIsSavedAndAFailedOneGoesBackToItsPanel()
 	{
-		Menu();
+		Fresh.Menu();
 		string s = Host.Run("tap challengesButton");
 		Assert.Contains("challengesButton (0/50)", s);
 		Assert.Contains("circle 1", s);
 		Assert.DoesNotContain("circle 2", s);
 		Assert.DoesNotContain("shopButton", s);
 		s = Host.Run("tap circle 1");
-		Assert.Equal(("#1", "bounce on 10 platforms"), (Text(s, "levelTitle"), Text(s, "levelDescription")));
+		Assert.Equal(("#1", "bounce on 10 platforms"), (Fresh.Text(s, "levelTitle"), Fresh.Text(s, "levelDescription")));
 		s = Host.Run("tap levelCancelButton");
-		Assert.Null(Text(s, "levelTitle"));
+		Assert.Null(Fresh.Text(s, "levelTitle"));
 		Assert.Contains("circle 1", s);
 
 		Host.Run("tap circle 1");
 		Host.Run("tap levelStartButton");
 		s = Host.Run("wait 1");
-		Assert.Equal("bounce on 10 platforms", Text(s, "levelMenuTitle"));
+		Assert.Equal("bounce on 10 platforms", Fresh.Text(s, "levelMenuTitle"));
 		Assert.Contains("fill progressMask: 0%", Host.Run("tap startButton"));
-		Steer(2.6f);
+		Fresh.Steer(2.6f);
 		Assert.Contains("fill progressMask: 50%", Host.Screen());
-		Steer(10f, () => Scene.Get<Text>(Host.Menu, "levelFailText").gameObject.activeSelf);
-		Assert.Equal("COMPLETE!", Text(Host.Screen(), "levelFailText"));
+		Fresh.Steer(10f, () => Scene.Get<Text>(Host.Menu, "levelFailText").gameObject.activeSelf);
+		Assert.Equal("COMPLETE!", Fresh.Text(Host.Screen(), "levelFailText"));
 		s = Host.Run("wait 2");
 		Assert.Contains("challengesButton (1/50)", s);
 		Assert.Contains("circle 2", s);
@@ -185,18 +143,14 @@ public class PlayTests
 		// Saved: the next launch counts it. Level 2, its ball falling off: FAIL, then its panel again.
 		Fresh.Restart();
 		Assert.Contains("challengesButton (1/50)", Host.Run("wait 1"));
-		Host.Run("tap challengesButton");
-		Host.Run("tap circle 2");
-		Host.Run("tap levelStartButton");
-		Host.Run("wait 1");
-		Host.Run("tap startButton");
+		Fresh.StartLevel(2);
 		Host.Run("drag 0.5");
 		s = Host.Run("wait 1.5");
-		Assert.Equal("FAIL", Text(s, "levelFailText"));
+		Assert.Equal("FAIL", Fresh.Text(s, "levelFailText"));
 		Assert.Contains("continueButton", s);
 		Host.Run("tap continueButton");
 		s = Host.Run("wait 1");
-		Assert.Equal(("#2", "hit the spot on 5 platforms, miss none"), (Text(s, "levelTitle"), Text(s, "levelDescription")));
+		Assert.Equal(("#2", "hit the spot on 5 platforms, miss none"), (Fresh.Text(s, "levelTitle"), Fresh.Text(s, "levelDescription")));
 		Assert.Contains("challengesButton (1/50)", s);
 		Assert.Contains("levelStartButton", s);
 		s = Host.Run("tap levelCancelButton");
@@ -215,21 +169,21 @@ public class PlayTests
 		Host.Run("tap startButton");
 		Host.Run("drag 0.5");
 		string s = Host.Run("wait 2.5");
-		Assert.Equal("new ball!", Text(s, "unlockText"));
+		Assert.Equal("new ball!", Fresh.Text(s, "unlockText"));
 		Assert.Contains("view: (the game is hidden)", s);
 		s = Host.Run("tap useButton");
-		Assert.Null(Text(s, "unlockText"));
+		Assert.Null(Fresh.Text(s, "unlockText"));
 		Assert.Contains("pole 0°", s);
-		var balls = Get<GameObject[]>(Host.Player, "balls");
+		var balls = Scene.Get<GameObject[]>(Host.Player, "balls");
 		Assert.True(balls[2].activeSelf && !balls[0].activeSelf);
 		Assert.Contains("ball 3 (in use)", Host.Run("tap shopButton"));
 
 		// Kept: ball 3 at the next launch, and its unlock isn't shown again.
 		Fresh.Restart();
 		s = Host.Run("wait 1");
-		Assert.Null(Text(s, "unlockText"));
+		Assert.Null(Fresh.Text(s, "unlockText"));
 		Assert.Contains("startButton", s);
-		balls = Get<GameObject[]>(Host.Player, "balls");
+		balls = Scene.Get<GameObject[]>(Host.Player, "balls");
 		Assert.True(balls[2].activeSelf && !balls[0].activeSelf);
 	}
 
@@ -251,12 +205,12 @@ public class PlayTests
 		s = Host.Run("tap shopButton");
 		Assert.DoesNotContain("ball 5", s);
 		Assert.Contains("startButton", s);
-		var balls = Get<GameObject[]>(Host.Player, "balls");
+		var balls = Scene.Get<GameObject[]>(Host.Player, "balls");
 		Assert.Equal(new[] { 4 }, Enumerable.Range(0, 18).Where(i => balls[i].activeSelf));
 
 		Fresh.Restart();
 		Host.Run("wait 1");
-		balls = Get<GameObject[]>(Host.Player, "balls");
+		balls = Scene.Get<GameObject[]>(Host.Player, "balls");
 		Assert.Equal(new[] { 4 }, Enumerable.Range(0, 18).Where(i => balls[i].activeSelf));
 		Assert.Contains("ball 5 (in use)", Host.Run("tap shopButton"));
 		Assert.Equal("ball4", Host.Shop.GetCurrentBallSprite().name);
@@ -265,8 +219,8 @@ public class PlayTests
 	[Fact]
 	public void Job10_SettingsTogglesSurviveARestartAndInfoOpensTheLinks()
 	{
-		Menu();
-		var sounds = Get<AudioSource>(Host.Menu, "clipPlayer").oneShots;
+		Fresh.Menu();
+		var sounds = Scene.Get<AudioSource>(Host.Menu, "clipPlayer").oneShots;
 		string s = Host.Run("tap settingsButton");
 		Assert.Contains("soundButton [sound-on], vibrateButton [vibrate-on]", s);
 		// The tap's button sound.
@@ -278,7 +232,7 @@ public class PlayTests
 		Assert.Contains("vibrateButton [vibrate-on]", Host.Run("tap vibrateButton"));
 		Assert.True(Fresh.Printed("Handheld.Vibrate"));
 		Host.Run("tap vibrateButton");
-		Assert.Equal("Challenges / Coming Soon!", Text(Host.Run("tap challengesSoonButton"), "recordText"));
+		Assert.Equal("Challenges / Coming Soon!", Fresh.Text(Host.Run("tap challengesSoonButton"), "recordText"));
 
 		Assert.Contains("invertControlsButton (Invert Controls: OFF)", Host.Run("tap infoButton"));
 		Assert.Contains("invertControlsButton (Invert Controls: ON)", Host.Run("tap invertControlsButton"));
@@ -299,9 +253,8 @@ public class PlayTests
 	[Fact]
 	public void Job16_MarketingFingerAndBackground()
 	{
-		string dir = Fresh.Launch();
-		Host.Run("wait 1");
-		var finger = Get<Transform>(Host.Game, "fingerTransform");
+		string dir = Fresh.Menu();
+		var finger = Scene.Get<Transform>(Host.Game, "fingerTransform");
 		float start = finger.localPosition.y;
 		Assert.Contains("fingerToggle (on)", Host.Run("tap fingerToggle on"));
 		Assert.True(finger.gameObject.activeSelf);
@@ -313,8 +266,8 @@ public class PlayTests
 		Host.Run("tap fingerToggle");
 		Assert.False(finger.gameObject.activeSelf);
 
-		var background = Get<SpriteRenderer>(Host.Game, "backgroundSprite");
-		Func<IEnumerable<bool>> tubesShown = () => Get<List<GameObject>>(Host.Game, "spawnedTubes").Select(t => t.GetComponentInChildren<MeshRenderer>().enabled);
+		var background = Scene.Get<SpriteRenderer>(Host.Game, "backgroundSprite");
+		Func<IEnumerable<bool>> tubesShown = () => Scene.Get<List<GameObject>>(Host.Game, "spawnedTubes").Select(t => t.GetComponentInChildren<MeshRenderer>().enabled);
 		Assert.Contains("backgroundToggle (on)", Host.Run("tap backgroundToggle on"));
 		Assert.True(background.gameObject.activeSelf);
 		Assert.DoesNotContain(true, tubesShown());
@@ -334,13 +287,13 @@ public class PlayTests
 	[Fact]
 	public void StartClosesAnOpenShopThenStartsARound()
 	{
-		Menu();
+		Fresh.Menu();
 		Host.Run("tap shopButton");
 		string s = Host.Run("tap startButton");
 		Assert.DoesNotContain("ball 1", s);
 		Assert.Contains("pole 0°", s);
 		s = Host.Run("tap startButton");
-		Assert.Equal("0", Text(s, "scoreText"));
+		Assert.Equal("0", Fresh.Text(s, "scoreText"));
 		Assert.DoesNotContain("startButton", s);
 	}
 }

@@ -20,16 +20,6 @@ public class RulesTests
 		Host.Run("wait 1");
 	}
 
-	// Picks a circle (opening the challenges panel first unless it is out) and starts its level.
-	static string StartLevel(int circle, bool open = true)
-	{
-		if (open) Host.Run("tap challengesButton");
-		Host.Run("tap circle " + circle);
-		Host.Run("tap levelStartButton");
-		Host.Run("wait 1");
-		return Host.Run("tap startButton");
-	}
-
 	// One bounce: the swipe the screen's hint gives, or one aimed `away` degrees off the next spot to
 	// the far side of its platform; then frames until the ball lands.
 	static string Land(float away = 0f)
@@ -70,7 +60,7 @@ public class RulesTests
 	public void PointLevelCapsTheShownScoreAndFinishesOnTheLandingAfterItsGoal()
 	{
 		Launch(0, 1);
-		Assert.Contains("text pointsGoalText: /50", StartLevel(3));
+		Assert.Contains("text pointsGoalText: /50", Fresh.StartLevel(3));
 		string s = Host.Screen(), before = s;
 		while (!s.Contains("pointsScoredText: 50") && !s.Contains("COMPLETE!") && Time.time < 30f)
 		{
@@ -88,7 +78,7 @@ public class RulesTests
 	public void PointGoalLevelSpotsEveryPlatformFinishesOnItsCountAndEndsOnAMissedSpot()
 	{
 		Launch(0);
-		StartLevel(2);
+		Fresh.StartLevel(2);
 		// A spot on every platform but the first and the finish line after the goal of 5.
 		Assert.Equal(new[] { false, true, true, true, true, true, false, true },
 			Host.Game.GetSpawnedPlatforms().Select(p => p.GetSpotEnabled()));
@@ -98,7 +88,7 @@ public class RulesTests
 
 		// Again, landing on the first platform off its spot: the level is failed at once.
 		Host.Run("wait 2");
-		StartLevel(2, false);
+		Fresh.StartLevel(2, false);
 		// The ball lands within 20° of the platform's middle, its spot still up.
 		Assert.Matches(@"ball -?0\.0 up \| [+-]?1?\d° z0\.0 spot", Land(15f));
 		Assert.Contains("text levelFailText: FAIL", Host.Run("wait 0.4"));
@@ -115,7 +105,7 @@ public class RulesTests
 				Fresh.Restart();
 				Host.Run("wait 1");
 			}
-			StartLevel(circle);
+			Fresh.StartLevel(circle);
 			// Past the point where the spot count would have laid one (5 to 14 platforms in).
 			for (int i = 0; i < 7; i++) Assert.DoesNotContain("spot", Land());
 			Assert.DoesNotContain(Host.Game.GetSpawnedPlatforms(), p => p.GetSpotEnabled());
@@ -151,8 +141,8 @@ public class RulesTests
 		Assert.Empty(Scene.Get<List<int>>(Host.Game, "indicesToUnlock"));
 	}
 
-	// Fails now: a games-played unlock left waiting behind another is queued again by the next check
-	// (its ball isn't unlocked yet), so it is shown a second time after it was used.
+	// A games-played unlock left waiting behind another used to be queued again by the next check (its
+	// ball wasn't unlocked yet) and shown a second time after it was used; GameController mends that.
 	[Fact]
 	public void AWaitingUnlockIsShownOnce()
 	{
@@ -178,7 +168,7 @@ public class RulesTests
 	{
 		Launch(21);
 		// Level 22's start names its theme's zone; its order string is "0362514".
-		Assert.Contains("text colorZoneText: yellow", StartLevel(23));
+		Assert.Contains("text colorZoneText: yellow", Fresh.StartLevel(23));
 		Assert.Contains("text colorZoneText: blue", Land());
 		string s = "";
 		for (int i = 0; i < 6 && !s.Contains("pink"); i++) s = Land();
@@ -192,18 +182,15 @@ public class RulesTests
 	[Fact]
 	public void ProgressWithNoDistanceStaysInRangeAndStartsALevelEmpty()
 	{
-		Fresh.Launch();
-		Host.Run("wait 1");
+		Fresh.Menu();
 		Host.Run("tap startButton");
-		Land();
-		Land();
+		Fresh.Steer(5f, () => Fresh.Score() >= 2);
 		Host.Wait(0.2f);
 		// In the endless game each landing's n/0 leaves the hidden bar full, not past its end.
 		Assert.Equal(1f, Scene.Get<Image>(Host.Menu, "progressMask").fillAmount);
 		Miss();
 		// Back at the menu 0/0 leaves it empty, as the next distance level shows it.
-		Host.Run("tap challengesButton");
-		Assert.Contains("fill progressMask: 0%", StartLevel(1, false));
+		Assert.Contains("fill progressMask: 0%", Fresh.StartLevel(1));
 	}
 
 	[Fact]

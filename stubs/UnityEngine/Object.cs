@@ -18,8 +18,6 @@ namespace UnityEngine
 		public static bool operator ==(Object a, Object b) => Dead(a) && Dead(b) || (object)a == (object)b;
 		public static bool operator !=(Object a, Object b) => !(a == b);
 
-		public override string ToString() => name + " (" + GetType().FullName + ")";
-
 		// Done at once (Unity waits for the end of the frame).
 		public static void Destroy(Object obj)
 		{

@@ -47,15 +47,14 @@ namespace UnityEngine
 
 	public enum ForceMode { Force, Acceleration, Impulse, VelocityChange }
 
-	// No simulation: keeps its flags and the forces and torques given to it, in order.
+	// No simulation: keeps its flags and the forces given to it, in order.
 	public class Rigidbody : Component
 	{
 		public bool useGravity = true;
 		public bool isKinematic;
 		public List<Vector3> forces = new List<Vector3>();
-		public List<Vector3> torques = new List<Vector3>();
 
 		public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force) { forces.Add(force); }
-		public void AddTorque(Vector3 torque, ForceMode mode = ForceMode.Force) { torques.Add(torque); }
+		public void AddTorque(Vector3 torque, ForceMode mode = ForceMode.Force) { }
 	}
 }

@@ -1,14 +1,13 @@
 // Stand-in for Unity's rendering, particle, animation and audio types: nothing is drawn or heard; each
-// keeps the values set on it, and Animation, ParticleSystem and AudioSource record what was played.
+// keeps the values set on it, and Animation and AudioSource record what was played.
 using System.Collections.Generic;
-using System.Runtime.CompilerServices;
 
 namespace UnityEngine
 {
 	public class Renderer : Component
 	{
-		// Not a field, so a clone made by Instantiate gets its own copy on its first read too.
-		private static readonly ConditionalWeakTable<Renderer, Material> ownMaterials = new ConditionalWeakTable<Renderer, Material>();
+		// Not copied by Instantiate, so a clone gets its own copy on its first read too.
+		[System.NonSerialized] private Material ownMaterial;
 
 		public bool enabled = true;
 		public Material sharedMaterial;
@@ -18,17 +17,16 @@ namespace UnityEngine
 		{
 			get
 			{
-				if (!ownMaterials.TryGetValue(this, out var own))
+				if (ownMaterial is null)
 				{
-					own = new Material(sharedMaterial);
-					ownMaterials.Add(this, own);
-					sharedMaterial = own;
+					ownMaterial = new Material(sharedMaterial);
+					sharedMaterial = ownMaterial;
 				}
-				return own;
+				return ownMaterial;
 			}
 			set
 			{
-				ownMaterials.AddOrUpdate(this, value);
+				ownMaterial = value;
 				sharedMaterial = value;
 			}
 		}
@@ -136,20 +134,16 @@ namespace UnityEngine
 
 	public class ParticleSystem : Component
 	{
-		public bool isPlaying;
-		public int playCount;
-
-		public void Play() { isPlaying = true; playCount++; }
+		public void Play() { }
 	}
 
 	public enum PlayMode { StopSameLayer, StopAll }
 
 	public class Animation : Behaviour
 	{
-		// What was played, in order ("" for the default clip), and the last of it; Stop clears isPlaying.
+		// What was played, in order ("" for the default clip), and the last of it.
 		public List<string> played = new List<string>();
 		public string lastPlayed;
-		public bool isPlaying;
 
 		public bool Play() { return Play(""); }
 
@@ -159,11 +153,10 @@ namespace UnityEngine
 		{
 			played.Add(animation);
 			lastPlayed = animation;
-			isPlaying = true;
 			return true;
 		}
 
-		public void Stop() { isPlaying = false; }
+		public void Stop() { }
 	}
 
 	public class AudioClip : Object { }

@@ -59,7 +59,7 @@ namespace UnityEngine
 		public static int GetInt(string key, int defaultValue = 0) { return Get(key, defaultValue); }
 		public static void SetInt(string key, int value) { Set(key, value); }
 
-		public static void Save()
+		private static void Save()
 		{
 			var sb = new StringBuilder();
 			foreach (var kv in Prefs)
@@ -106,11 +106,8 @@ namespace UnityEngine
 
 	public static class Screen
 	{
-		public static int width { get; private set; } = 1080;
-		public static int height { get; private set; } = 1920;
-
-		// Stand-in only.
-		public static void SetSize(int w, int h) { width = w; height = h; }
+		public static int width { get; } = 1080;
+		public static int height { get; } = 1920;
 	}
 
 	public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
@@ -170,47 +167,40 @@ namespace UnityEngine
 		}
 	}
 
-	// A download: file:// is read at once, http(s) fetched in the background. A coroutine that yields it
-	// resumes once isDone.
+	// A download: file:// is read at once, http(s) fetched in the background; one that fails has no data.
+	// A coroutine that yields it resumes once isDone.
 	public class WWW : IDisposable
 	{
 		private static readonly HttpClient client = new HttpClient();
 		private volatile bool done;
 		private byte[] data;
 
-		public string url { get; private set; }
 		public bool isDone { get { return done; } }
-		public string error { get; private set; }
 
 		public WWW(string url)
 		{
-			this.url = url;
 			if (url != null && url.StartsWith("file://", StringComparison.OrdinalIgnoreCase))
 			{
 				try { data = File.ReadAllBytes(new Uri(url).LocalPath); }
-				catch (Exception e) { error = e.Message; }
+				catch (Exception) { }
 				done = true;
 			}
 			else if (url != null && (url.StartsWith("http://", StringComparison.OrdinalIgnoreCase) || url.StartsWith("https://", StringComparison.OrdinalIgnoreCase)))
-				Task.Run(Fetch);
+				Task.Run(() => Fetch(url));
 			else
-			{
-				error = "unsupported URL: " + url;
 				done = true;
-			}
 		}
 
-		private async Task Fetch()
+		private async Task Fetch(string url)
 		{
 			try
 			{
 				using (var response = await client.GetAsync(url))
 				{
 					data = await response.Content.ReadAsByteArrayAsync();
-					if (!response.IsSuccessStatusCode) error = (int) response.StatusCode + " " + response.ReasonPhrase;
 				}
 			}
-			catch (Exception e) { error = e.Message; }
+			catch (Exception) { }
 			done = true;
 		}
 

@@ -39,15 +39,17 @@ namespace UnityEngine
 			Printed.Clear();
 		}
 
-		// One frame: time, triggers, Awake, Start, Update, then the coroutines.
+		// One frame: time, triggers, Awake, Start, Update, then the coroutines. The scene is walked once,
+		// before anything is called.
 		public static void Frame()
 		{
 			frame++;
 			Time.deltaTime = 1f / 60f;
 			Time.time = (float)(frame / 60.0);
-			Triggers();
 			var behaviours = new List<MonoBehaviour>();
-			foreach (var go in Roots.ToArray()) Collect(go, behaviours);
+			var colliders = new List<SphereCollider>();
+			foreach (var go in Roots) Collect(go, behaviours, colliders);
+			Triggers(colliders);
 			foreach (var b in behaviours)
 				if (!b.awoken && Live(b)) { b.awoken = true; Send(b, "Awake"); }
 			foreach (var b in behaviours)
@@ -63,29 +65,21 @@ namespace UnityEngine
 
 		static bool Live(MonoBehaviour b) => !b.destroyed && b.gameObject.activeInHierarchy;
 
-		static void Collect(GameObject go, List<MonoBehaviour> behaviours)
+		// The MonoBehaviours and enabled SphereColliders of active objects.
+		static void Collect(GameObject go, List<MonoBehaviour> behaviours, List<SphereCollider> colliders)
 		{
 			if (!go.activeSelf) return;
 			foreach (var c in go.components)
 				if (c is MonoBehaviour b) behaviours.Add(b);
-			foreach (var child in go.transform.children.ToArray()) Collect(child.gameObject, behaviours);
-		}
-
-		static void CollectColliders(GameObject go, List<SphereCollider> colliders)
-		{
-			if (!go.activeSelf) return;
-			foreach (var c in go.components)
-				if (c is SphereCollider s && s.enabled) colliders.Add(s);
-			foreach (var child in go.transform.children) CollectColliders(child.gameObject, colliders);
+				else if (c is SphereCollider s && s.enabled) colliders.Add(s);
+			foreach (var child in go.transform.children) Collect(child.gameObject, behaviours, colliders);
 		}
 
 		// Enabled sphere colliders of active objects overlap when their centres are nearer than their
 		// radii together (two on one object or one Rigidbody never do). A pair that starts overlapping
 		// sends OnTriggerEnter, one that stops OnTriggerExit.
-		static void Triggers()
+		static void Triggers(List<SphereCollider> colliders)
 		{
-			var colliders = new List<SphereCollider>();
-			foreach (var go in Roots) CollectColliders(go, colliders);
 			var centres = colliders.ConvertAll(c => c.worldCenter);
 			var radii = colliders.ConvertAll(c => c.worldRadius);
 			var bodies = colliders.ConvertAll(c => c.GetComponentInParent<Rigidbody>());
