@@ -1922,6 +1922,7 @@ public class GameController : MonoBehaviour
 		pos.z = zPos;
 		var tube = tubePrefab.Spawn(poleRotator, Vector3.zero);
 		tube.transform.localPosition = pos;
+		tube.GetComponentInChildren<MeshRenderer>().enabled = !bgEnabled;
 		lastSpawnedTube = tube;
 		spawnedTubes.Add(tube);
 	}

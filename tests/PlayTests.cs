@@ -8,7 +8,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Jobs 2, 3, 4, 7, 8, 9, 10 and 16 (with issue 7's record text and finger height) played through the
+// Jobs 2, 3, 4, 7, 8, 9, 10 and 16 (with the record text and the finger height) played through the
 // host's scene: taps, drags and waits, steering by the screen's hint.
 public class PlayTests
 {
@@ -270,6 +270,9 @@ public class PlayTests
 		Func<IEnumerable<bool>> tubesShown = () => Scene.Get<List<GameObject>>(Host.Game, "spawnedTubes").Select(t => t.GetComponentInChildren<MeshRenderer>().enabled);
 		Assert.Contains("backgroundToggle (on)", Host.Run("tap backgroundToggle on"));
 		Assert.True(background.gameObject.activeSelf);
+		Assert.DoesNotContain(true, tubesShown());
+		// A round and the restart after its death lay the tubes anew; their meshes stay hidden.
+		Host.Run("tap startButton"); Assert.Contains("best: ", Host.Run("wait 11"));
 		Assert.DoesNotContain(true, tubesShown());
 		// A 3x2 PNG from a file URL becomes the background's texture.
 		byte[] png = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAMAAAACCAYAAACddGYaAAAAEUlEQVR4nGP4z8DwH4YZkDkAm34L9XKwuTwAAAAASUVORK5CYII=");
