@@ -272,7 +272,8 @@ public class PlayTests
 		Assert.True(background.gameObject.activeSelf);
 		Assert.DoesNotContain(true, tubesShown());
 		// A round and the restart after its death lay the tubes anew; their meshes stay hidden.
-		Host.Run("tap startButton"); Assert.Contains("best: ", Host.Run("wait 11"));
+		Host.Run("tap startButton");
+		Assert.Contains("best: ", Host.Run("wait 11"));
 		Assert.DoesNotContain(true, tubesShown());
 		// A 3x2 PNG from a file URL becomes the background's texture.
 		byte[] png = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAMAAAACCAYAAACddGYaAAAAEUlEQVR4nGP4z8DwH4YZkDkAm34L9XKwuTwAAAAASUVORK5CYII=");
