@@ -1931,8 +1931,8 @@ public class GameController : MonoBehaviour
     {
         if (lastSpawnedPlatform != null)
         {
-            // Spaced 1.3 times platformZSeparation from the last platform.
-            var zPos = lastSpawnedPlatform.GetZPos() + platformZSeparation * 1.3f;
+            // Spaced platformZSeparation from the last platform, as MovePlatforms lays them.
+            var zPos = lastSpawnedPlatform.GetZPos() + platformZSeparation;
             var neutralName = "p_reg";
 	        SpawnPlatform(neutralName, zPos);
         }

@@ -242,8 +242,8 @@ public class MenuController : MonoBehaviour
     }
 
     /// <summary>
-    /// The flag blocks double taps. A tap that only closes a panel leaves it true; otherwise only
-    /// OnReviveExpiration and _FinishChallengeBackToMenu set it to true again.
+    /// The flag blocks double taps. A tap that only closes a panel or starts no round leaves it
+    /// true; otherwise only OnReviveExpiration and _FinishChallengeBackToMenu set it to true again.
     /// </summary>
     public void OnStartButton()
     {
@@ -270,10 +270,11 @@ public class MenuController : MonoBehaviour
             if (hasNoPanelsOut)
             {
                 bool roundDidStart = gameController.TryStartRound();
-                // If the round did not start, the start button stays visible, but
-                // startButtonClickable stays false.
+                // If the round did not start, the start button stays visible and clickable.
                 if (roundDidStart)
                     startButtonObject.SetActive(false);
+                else
+                    startButtonClickable = true;
             }
             else if (challengesController.GetChallengePanelOut())
             {
@@ -592,10 +593,9 @@ public class MenuController : MonoBehaviour
         // limit value between 0 and 1
         value = Mathf.Clamp(value, 0f, 1f);
 
-        // The handle position uses the field progressValue, not the clamped local value, so it is
-        // not limited to the endpoints. The mask fill below does use the clamped value.
+        // The handle and the mask fill below both use the clamped value.
         Vector2 anchorPosition = sliderEndpoints[0].anchoredPosition 
-            + Vector2.right * (sliderEndpoints[1].anchoredPosition.x - sliderEndpoints[0].anchoredPosition.x) * progressValue;
+            + Vector2.right * (sliderEndpoints[1].anchoredPosition.x - sliderEndpoints[0].anchoredPosition.x) * value;
         
 
         if (!float.IsNaN(anchorPosition.x) && !float.IsNaN(anchorPosition.y))

@@ -160,7 +160,7 @@ public static class Native
     public static string ReadFileText(string fileName)
     {
         // Returns null when the file does not exist.
-        string path = Application.streamingAssetsPath + "/" + fileName;
+        string path = Application.persistentDataPath + "/" + fileName;
         if (!File.Exists(path))
         {
             Debug.Log("read file NULL");

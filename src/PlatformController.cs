@@ -73,7 +73,7 @@ public class PlatformController : MonoBehaviour {
 	public float GetZRotation() {
 		// The 90 offset undoes the +90 applied in Setup and SetPosForAngle, giving back the ring
 		// angle.
-		return transform.localEulerAngles.z - 90;
+		return platformTransform.localEulerAngles.z - 90;
 	}
 	
 	public Vector3 GetPos() {

@@ -97,7 +97,7 @@ public class PlayerController : MonoBehaviour
         jumpBase = startPos.y;
         jumpApex = jumpBase + jumpHeight;
 
-        started = false;
+        started = true;
     }
 
     public void _Restart()

@@ -152,12 +152,21 @@ public class AppTests
 		Steer(() => Fresh.Score() >= 20);
 		var s = WaitFor("reviveButton (5)", 5f);
 		int score = int.Parse(Fresh.Text(s, "scoreText"));
+		Func<PlatformController, float> ring = p => (float) (Math.Atan2(p.GetLocalPos().y, p.GetLocalPos().x) * 180 / Math.PI);
+		var platforms = Host.Game.GetSpawnedPlatforms().ToList();
+		var laid = platforms.Select(ring).ToList();
 		s = Host.Run("tap reviveButton");
 		Assert.True(Fresh.Printed("Advertisement.Show rewardedVideo"));
 		Assert.DoesNotContain("reviveButton", s);
 		Assert.DoesNotContain("continueButton", s);
-		// The platforms are relaid straight ahead of the ball, which bounces again and scores.
-		s = Host.Run("wait 0.8");
+		// The platforms are relaid straight ahead of the ball, each swinging from where it lay (its
+		// first step a small one); the ball bounces again and scores.
+		var firstSteps = new float[platforms.Count];
+		for (int f = 0; f < 48; f++, StandIn.Frame())
+			for (int i = 0; i < platforms.Count; i++)
+				if (firstSteps[i] == 0f) firstSteps[i] = Math.Abs(((ring(platforms[i]) - laid[i]) % 360f + 540f) % 360f - 180f);
+		Assert.All(firstSteps, step => Assert.InRange(step, 0f, 2f));
+		s = Host.Screen();
 		Assert.Matches(@"view: pole 0°, ball [\d.]+ up \| [+-]?\d° z", s);
 		s = Steer(() => Fresh.Score() > score);
 		Assert.Equal(1, Host.App.lifetimeTotalRevivesUsed);

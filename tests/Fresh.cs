@@ -16,7 +16,6 @@ public static class Fresh
 	{
 		string dir = Path.Combine(Path.GetTempPath(), prefix + "-" + Guid.NewGuid().ToString("N"));
 		Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", dir + "/persistent");
-		Environment.SetEnvironmentVariable("UNITY_STREAMING_ASSETS_PATH", dir + "/streaming");
 		return dir;
 	}
 

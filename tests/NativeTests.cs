@@ -28,12 +28,11 @@ public class NativeTests
 		Assert.True(Native.GetFirstLaunch());
 		Assert.False(Native.GetFirstLaunch());
 
-		Directory.CreateDirectory(dir + "/streaming");
-		File.WriteAllText(dir + "/streaming/levels.json", "[1,2]");
-		Assert.Equal("[1,2]", Native.ReadFileText("levels.json"));
-		Assert.Null(Native.ReadFileText("missing.json"));
+		Assert.Null(Native.ReadFileText("save.txt"));
 		Native.WriteFileText("save.txt", "hello");
 		Native.WriteFileBytes("pic.png", new byte[] { 1, 2, 3 });
+		// A saved file reads back under its name.
+		Assert.Equal("hello", Native.ReadFileText("save.txt"));
 		Assert.Equal("hello", File.ReadAllText(dir + "/persistent/save.txt"));
 		Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(dir + "/persistent/pic.png"));
 

@@ -18,10 +18,14 @@ public class PlayTests
 	public void Job2_EndlessRoundScoresLandingsAndScrollsTheWorld()
 	{
 		Fresh.Menu();
+		var laid = Host.Game.GetSpawnedPlatforms().Select(p => p.GetZPos()).ToList();
 		string s = Host.Run("tap startButton");
 		Assert.Equal("0", Fresh.Text(s, "scoreText"));
 		Assert.Null(Fresh.Text(s, "title"));
 		Assert.DoesNotContain("startButton", s);
+		// The platforms were laid as the round moves them: they all start back by the same step.
+		var moved = Host.Game.GetSpawnedPlatforms().Select((p, i) => laid[i] - p.GetZPos()).ToList();
+		Assert.All(moved, m => Assert.Equal(moved[0], m, 4));
 		var tube = Scene.Get<List<GameObject>>(Host.Game, "spawnedTubes")[0].transform;
 		float tubeZ = tube.position.z;
 

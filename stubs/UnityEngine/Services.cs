@@ -74,7 +74,7 @@ namespace UnityEngine
 
 	public static class Application
 	{
-		// Both folders come from environment variables, read each time, and are created if missing.
+		// The folder comes from an environment variable, read each time, and is created if missing.
 		private static string Folder(string variable, string fallback)
 		{
 			var path = Environment.GetEnvironmentVariable(variable);
@@ -84,7 +84,6 @@ namespace UnityEngine
 		}
 
 		public static string persistentDataPath { get { return Folder("UNITY_PERSISTENT_DATA_PATH", "persistent"); } }
-		public static string streamingAssetsPath { get { return Folder("UNITY_STREAMING_ASSETS_PATH", "StreamingAssets"); } }
 
 		public static void OpenURL(string url) { StandIn.Print("Application.OpenURL: " + url); }
 	}
