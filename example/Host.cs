@@ -173,7 +173,7 @@ public static class Host
 
 	static float Angle(Vector3 p) => Wrap(Mathf.Rad2Deg * (float)Math.Atan2(p.y, p.x) + 90f);
 
-	static float Wrap(float a) => (a % 360f + 540f) % 360f - 180f;
+	public static float Wrap(float a) => (a % 360f + 540f) % 360f - 180f;
 
 	// Active, enabled, interactable buttons in sight.
 	static IEnumerable<Button> Buttons() =>

@@ -152,9 +152,8 @@ public class AppTests
 		Steer(() => Fresh.Score() >= 20);
 		var s = WaitFor("reviveButton (5)", 5f);
 		int score = int.Parse(Fresh.Text(s, "scoreText"));
-		Func<PlatformController, float> ring = p => (float) (Math.Atan2(p.GetLocalPos().y, p.GetLocalPos().x) * 180 / Math.PI);
 		var platforms = Host.Game.GetSpawnedPlatforms().ToList();
-		var laid = platforms.Select(ring).ToList();
+		var laid = platforms.Select(Fresh.Ring).ToList();
 		s = Host.Run("tap reviveButton");
 		Assert.True(Fresh.Printed("Advertisement.Show rewardedVideo"));
 		Assert.DoesNotContain("reviveButton", s);
@@ -164,7 +163,7 @@ public class AppTests
 		var firstSteps = new float[platforms.Count];
 		for (int f = 0; f < 48; f++, StandIn.Frame())
 			for (int i = 0; i < platforms.Count; i++)
-				if (firstSteps[i] == 0f) firstSteps[i] = Math.Abs(((ring(platforms[i]) - laid[i]) % 360f + 540f) % 360f - 180f);
+				if (firstSteps[i] == 0f) firstSteps[i] = Math.Abs(Host.Wrap(Fresh.Ring(platforms[i]) - laid[i]));
 		Assert.All(firstSteps, step => Assert.InRange(step, 0f, 2f));
 		s = Host.Screen();
 		Assert.Matches(@"view: pole 0°, ball [\d.]+ up \| [+-]?\d° z", s);

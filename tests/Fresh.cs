@@ -57,6 +57,9 @@ public static class Fresh
 		return m.Success ? m.Groups[1].Value : null;
 	}
 
+	// A platform's place on the ring, in degrees.
+	public static float Ring(PlatformController p) => (float) (Math.Atan2(p.GetLocalPos().y, p.GetLocalPos().x) * 180 / Math.PI);
+
 	// The score text's number, read as the screen shows it, but without printing the screen.
 	public static int Score() => int.Parse(Scene.Get<Text>(Host.Menu, "scoreText").text);
 

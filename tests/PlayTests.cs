@@ -107,13 +107,12 @@ public class PlayTests
 		Fresh.Steer(20f, () => Host.Game.GetSpawnedPlatforms().Any(p => p.GetMovingEnabled()));
 		var moving = Host.Game.GetSpawnedPlatforms().First(p => p.GetMovingEnabled());
 		var still = Host.Game.GetSpawnedPlatforms().Last(p => !p.GetMovingEnabled());
-		Func<PlatformController, float> ring = p => (float) (Math.Atan2(p.GetLocalPos().y, p.GetLocalPos().x) * 180 / Math.PI);
-		float stillAngle = ring(still);
+		float stillAngle = Fresh.Ring(still);
 		var angles = new List<float>();
-		for (int i = 0; i < 10; i++, Host.Wait(0.1f)) angles.Add(((ring(moving) - moving.GetAngle()) % 360f + 540f) % 360f - 180f);
+		for (int i = 0; i < 10; i++, Host.Wait(0.1f)) angles.Add(Host.Wrap(Fresh.Ring(moving) - moving.GetAngle()));
 		Assert.All(angles, a => Assert.InRange(a, -50f, 50f));
 		Assert.True(angles.Max() - angles.Min() > 5f);
-		Assert.Equal(stillAngle, ring(still));
+		Assert.Equal(stillAngle, Fresh.Ring(still));
 	}
 
 	[Fact]
