@@ -671,8 +671,8 @@ public class GameController : MonoBehaviour
 	{
 		if (inputEnabled) CheckInput();
 
-	    var platformCount = spawnedPlatforms.Count;
-	    for (var i = 0; i < platformCount; ++i)
+	    var platCount = spawnedPlatforms.Count;
+	    for (var i = 0; i < platCount; ++i)
 		{
 		    // PlatformController may be obliterated because of death.
             if(spawnedPlatforms[i] != null) spawnedPlatforms[i]._Update();
@@ -683,8 +683,8 @@ public class GameController : MonoBehaviour
 		if (roundActive)
 		{
 		    // GameObject may be obliterated because of death.
-		    var tubeCount = spawnedTubes.Count;
-		    for (var i = 0; i < tubeCount; ++i)
+		    var spawnedTubeCount = spawnedTubes.Count;
+		    for (var i = 0; i < spawnedTubeCount; ++i)
 		    {
 		        // Re-checks the count because the list can shrink while iterating.
 		        if(i >= spawnedTubes.Count || spawnedTubes[i] == null) continue;
@@ -698,12 +698,12 @@ public class GameController : MonoBehaviour
 
 			// Check if the spawned tubes are going out of the deadzone.
 			// Recycle them if they are and replace with fresh tube.
-			var toRemove = -30f;
+			var removeZThreshold = -30f;
 			// Tubes are kept ordered by z, oldest first, so the scan stops at the first one still
 			// in front of the -30 cutoff.
 			for (int i = 0; i < spawnedTubes.Count; i++)
 			{
-				if (spawnedTubes[i].transform.position.z < toRemove) tubesToRemove.Add(spawnedTubes[i]);
+				if (spawnedTubes[i].transform.position.z < removeZThreshold) tubesToRemove.Add(spawnedTubes[i]);
 				else break;
 			}
 
@@ -1444,8 +1444,8 @@ public class GameController : MonoBehaviour
 		}
 		foreach (var kv in prefabs)
 		{
-			var gameObject = kv.Value;
-			gameObject.CreatePool(10);
+			var prefab = kv.Value;
+			prefab.CreatePool(10);
 		}
 
 		ballPrefab.CreatePool(20);
@@ -1654,7 +1654,7 @@ public class GameController : MonoBehaviour
 		    {
 			    // The angle spread widens from 0 toward currentAngleRange along the list, so the
 			    // platforms nearest the ball are the straightest.
-			    var angleRange = Mathf.Lerp(angleRangeStart, currentAngleRange, (float)i / (float)platCount);
+			    var angleRange = Mathf.Lerp(angleRangeStart, currentAngleRange, (float)i / platCount);
 			    var angle = -angleRange * 0.5f + Random.value * angleRange;
 			    var actualAngle = lastPlatformAngle + angle;
 			    lastPlatformAngle = actualAngle;
@@ -1912,7 +1912,7 @@ public class GameController : MonoBehaviour
 	{
 	    var initialZPos = 0f;
 	    // Tubes are laid end to end from z 0, each one tubeLength further than the last.
-	    var newZPos = lastSpawnedTube == null ? initialZPos : lastSpawnedTube.transform.localPosition.z + (tubeLength * 1.0f);
+	    var newZPos = lastSpawnedTube == null ? initialZPos : lastSpawnedTube.transform.localPosition.z + tubeLength;
 		SpawnTube(newZPos);
 	}
 
@@ -2036,7 +2036,6 @@ public class GameController : MonoBehaviour
 	public IEnumerator MovePlatforms(float dur, PlatformController hitPlatform, bool hitLastSpot)
 	{
 		var platCount = spawnedPlatforms.Count;
-		var tubeNowCount = spawnedTubes.Count;
 		if (platCount == 0) yield break;
 		
 		// Platforms are laid out by list index from the first platform's z, so the spacing stays
