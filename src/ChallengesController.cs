@@ -445,35 +445,33 @@ public class ChallengesController : MonoBehaviour
 
     void Start()
     {
-        // Arrays are sized fixed at 50 while the loop runs to challengeCount; challengeCount must
-        // not exceed 50.
-        circleImages = new Image[50];
-        lockImages = new Image[50];
-        circleTexts = new Text[50];
+        circleImages = new Image[challengeCount];
+        lockImages = new Image[challengeCount];
+        circleTexts = new Text[challengeCount];
 
         for (int i = 0; i < challengeCount; i++)
         {
-            // Spawn is a pool extension method, not shown; each spawned button is parented to the
+            // Spawn is a pool extension method (Pool.cs); each spawned button is parented to the
             // grid so the layout group arranges the fifty circles.
-            GameObject temp = challengeButtonPrefab.Spawn(challengePanelGridLayoutGroup.transform);
+            GameObject circle = challengeButtonPrefab.Spawn(challengePanelGridLayoutGroup.transform);
 
             // set circle text
-            Text circleText = temp.GetComponentInChildren<Text>();
+            Text circleText = circle.GetComponentInChildren<Text>();
             circleText.text = "" + (i + 1);
 
             // Copies the loop variable so each listener captures its own index; capturing i
             // directly in the lambda would give every button the final loop value.
-            int temp2 = i;
-            circleText.gameObject.GetComponent<Button>().onClick.AddListener(() => OnLevelButton(temp2));
+            int levelIndex = i;
+            circleText.gameObject.GetComponent<Button>().onClick.AddListener(() => OnLevelButton(levelIndex));
 
-            circleImages[i] = temp.GetComponent<Image>();
+            circleImages[i] = circle.GetComponent<Image>();
 
-            int childCount = temp.transform.childCount;
+            int childCount = circle.transform.childCount;
             // The prefab is expected to have one child with an Image (the lock) and one with a
             // Text (the number). If several children match, the last one found wins.
             for (int c = 0; c < childCount; c++)
             {
-                Transform child = temp.transform.GetChild(c);
+                Transform child = circle.transform.GetChild(c);
 
                 if (child.gameObject.GetComponent<Image>() != null)
                     lockImages[i] = child.gameObject.GetComponent<Image>();
@@ -539,7 +537,7 @@ public class ChallengesController : MonoBehaviour
             if (findNext && !complete)
             {
                 circleImages[i].color = challengePanelCircleCurrentColor;
-                lockImages[i].gameObject.gameObject.SetActive(false);
+                lockImages[i].gameObject.SetActive(false);
                 circleTexts[i].gameObject.SetActive(true);
                 circleTexts[i].color = Color.white;
                 findNext = false;
