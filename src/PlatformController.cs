@@ -217,7 +217,7 @@ public class PlatformController : MonoBehaviour {
 
 		Color transColor = innerColors[colorIndex];
 		transColor.a = 0.35f;
-		bubbleRenderer.GetComponent<MeshRenderer>().material.color = transColor;
+		bubbleRenderer.material.color = transColor;
 
 		//Star
 		starCollected = false;
@@ -293,7 +293,7 @@ public class PlatformController : MonoBehaviour {
 			// Wider swings move slower so the sweep stays readable: range 55 gives speed 1, 100
 			// gives about 0.18, 45 gives about 1.18. The range never exceeds 100, so the speed
 			// stays positive.
-			movingSpeed = 1 + (1 - (movingAngleRange / 55)) * 1;
+			movingSpeed = 1 + (1 - (movingAngleRange / 55));
 		}
 
 		checkerObject.SetActive(checker);
@@ -356,7 +356,6 @@ public class PlatformController : MonoBehaviour {
 	public IEnumerator Fade() {
 		// Both phases move the visual child only, so the ring position and GetPos stay unchanged
 		// while it fades.
-		float zAngle = transform.eulerAngles.z - 90;
 		Vector3 startPos = platformTransform.position;
 		Vector3 stopPos = startPos + Vector3.up * 1.2f + Vector3.forward * -1;
 
@@ -400,7 +399,7 @@ public class PlatformController : MonoBehaviour {
 		shooterRodObject.SetActive(true);
 
 		Vector3 startPos = shooterObject.transform.localPosition;
-		Vector3 stopPos = startPos + Vector3.up * 1;
+		Vector3 stopPos = startPos + Vector3.up;
 		
 		float dur = 0.1f;
 		float time = 0;
@@ -482,7 +481,7 @@ public class PlatformController : MonoBehaviour {
 		outerRenderer.material.color = outerColors[colorIndex];
 		Color transColor = innerColors[colorIndex];
 		transColor.a = 0.35f;
-		bubbleRenderer.GetComponent<MeshRenderer>().material.color = transColor;
+		bubbleRenderer.material.color = transColor;
 
 		Vector3 startScale = platformInner.localScale;
 		Vector3 stopScale = Vector3.one * toScale;
@@ -511,7 +510,7 @@ public class PlatformController : MonoBehaviour {
 	}
 
 	private void RotateText() {
-		if (plusText.gameObject.active == true) {
+		if (plusText.gameObject.active) {
 			plusText.transform.rotation = Quaternion.identity;
 		}
 	}

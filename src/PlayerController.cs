@@ -114,7 +114,6 @@ public class PlayerController : MonoBehaviour
         ballTransform.localRotation = Quaternion.identity;
 
         ballCollider.enabled = true;
-        ballCollider.enabled = true;
         bigBallCollider.enabled = false;
         visualRenderer.enabled = true;
         
@@ -154,13 +153,12 @@ public class PlayerController : MonoBehaviour
 
         maxYVel = maxYVelBase;
 
-        Vector3 when = startPos;
-        when.y = yPos;
+        Vector3 revivePos = startPos;
+        revivePos.y = yPos;
 
-        transform.localPosition = when;
+        transform.localPosition = revivePos;
         transform.localRotation = Quaternion.identity;
 
-        ballCollider.enabled = true;
         ballCollider.enabled = true;
         bigBallCollider.enabled = false;
         visualRenderer.enabled = true;
@@ -264,7 +262,7 @@ public class PlayerController : MonoBehaviour
         {
             // The shooter collider sits two levels below the PlatformController object, so the
             // hierarchy must keep that depth.
-            PlatformController shootingPlatform = other.transform.parent.transform.parent.GetComponent<PlatformController>(); //2 parents
+            PlatformController shootingPlatform = other.transform.parent.parent.GetComponent<PlatformController>(); //2 parents
             StartCoroutine(shootingPlatform.ShootShooter());
             gameController.PlaySound(playerSource, shooterUpSound, 0, false);
             gameController.OnShooter();
