@@ -35,8 +35,8 @@ public class LevelWithColor {
 		
 		// Every index gets the single regular prefab; the argument and section data are not
 		// consulted.
-		string[] prafabsForSection = new string[]{ "p_reg" };
-		return prafabsForSection;
+		string[] prefabsForSection = new string[]{ "p_reg" };
+		return prefabsForSection;
 	}
 
 	public void CopyFrom(LevelWithColor levelWithColor) {

@@ -200,7 +200,7 @@ public class MenuController : MonoBehaviour
             RemoveRemoveAdsButton();
         }
 
-        // animate titlle
+        // animate title
         titleText.gameObject.GetComponent<Animation>().Play("text-grow");
 
         // reset ball tube color
@@ -554,7 +554,7 @@ public class MenuController : MonoBehaviour
     {
         // When totalDistance is 0 this gives NaN or Infinity, which SetSliderPos clamps or zeroes.
         // For example, 0/0 becomes 0 and 3/0 becomes 1.
-        float perc = (float)platformCount / (float)totalDistance;
+        float perc = (float)platformCount / totalDistance;
         StartCoroutine(SlideProgressPerc(perc));
     }
 
@@ -886,7 +886,7 @@ public class MenuController : MonoBehaviour
             // RemoveRemoveAdsButton at start.
             if (!appController.isPremium)
             {
-                removeAdsButtonObject.gameObject.SetActive(true);
+                removeAdsButtonObject.SetActive(true);
             }
         }
 
@@ -969,7 +969,7 @@ public class MenuController : MonoBehaviour
             leaderboardButtonObject.SetActive(true);
             if (!appController.isPremium)
             {
-                removeAdsButtonObject.gameObject.SetActive(true);
+                removeAdsButtonObject.SetActive(true);
             }
         }
 
@@ -1189,7 +1189,7 @@ public class MenuController : MonoBehaviour
 
     public void OnInfoButton()
     {
-        // modifyt text
+        // modify text
         string basic = "Invert Controls: ";
         if (appController.controlsInverted)
         {
@@ -1270,7 +1270,7 @@ public class MenuController : MonoBehaviour
         appController.controlsInverted = !appController.controlsInverted;
         appController.SaveControlsInverted();
 
-        // modifyt text
+        // modify text
         string basic = "Invert Controls: ";
         if (appController.controlsInverted)
         {
@@ -1333,7 +1333,7 @@ public class MenuController : MonoBehaviour
         blackFrost.SetActive(false);
     }
 
-    // interal
+    // internal
 
     private IEnumerator WaitThenSetActive(float duration, GameObject obj, bool active)
     {

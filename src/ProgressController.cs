@@ -126,7 +126,7 @@ public class ProgressController : MonoBehaviour
 
     private void SetProgressLevel(int level, Color color)
     {
-        levelText.text = string.Empty + (level);
+        levelText.text = string.Empty + level;
         SetProgressColor(color);
     }
 

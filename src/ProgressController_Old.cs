@@ -111,7 +111,7 @@ public class ProgressController_Old : MonoBehaviour
     /// </summary>
     private void SetProgressLevel(int level, Color color)
     {
-        leftRightTexts[0].text = string.Empty + (level);
+        leftRightTexts[0].text = string.Empty + level;
         // The right circle always shows the next level number.
         leftRightTexts[1].text = string.Empty + (level + 1);
         leftRightImages[0].color = color;
