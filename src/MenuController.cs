@@ -650,6 +650,8 @@ public class MenuController : MonoBehaviour
             challengesController.ReLayer(false);
         }
         BackToStart(true);
+        // Hiding the challenges for the unlock stopped any pending refresh of their circles.
+        challengesController.UpdatePanel();
     }
 
     public void ShowFinishChallenge()

@@ -311,4 +311,20 @@ public class AppTests
 		Assert.Equal(1, Native.GetKeychainInt(SaveKeys.DaysInARow, 0));
 		Assert.Equal(4, Native.GetKeychainInt(SaveKeys.MaximumDaysInARow, 0));
 	}
+
+	[Fact]
+	public void ALaunchThatShowsAnUnlockStillLocksTheChallengeCircles()
+	{
+		// Level 1 won, last played yesterday: the two-day streak unlocks a ball at launch.
+		Fresh.Launch();
+		Native.SetKeychainBool(SaveKeys.ChallengesComplete + 0, true);
+		Native.SetKeychainString(SaveKeys.LastSessionDate, Day(1));
+		Fresh.Restart();
+		Host.Run("wait 1");
+		Host.Run("tap useButton");
+		var s = Host.Run("tap challengesButton");
+		Assert.Contains("challengesButton (1/50)", s);
+		Assert.Contains("circle 2,", s);
+		Assert.DoesNotContain("circle 3,", s);
+	}
 }
